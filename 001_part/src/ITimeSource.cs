@@ -1,0 +1,8 @@
+using Wintellect.PowerCollections;
+
+/// Определяет контракт источника системного времени.
+public interface ITimeSource
+{
+	/// Возвращает текущее системное время.
+	float CurrentTime { get; }
+}

@@ -1,0 +1,24 @@
+using UnityEngine;
+
+// класс с общей логикой перемещения объекта
+public static class MotionHelper {
+
+    // движение объекта по прямой
+    public static bool LinearStep(ref Vector3 p_position, Vector3 p_target_position, float p_step) {
+        // получаем направление
+        var dir = (p_target_position - p_position).normalized;
+        // определяем "новую" точку после "шага" в заданном направлении
+        var target = p_position + dir * p_step;
+        // определяем, не повернуло ли движение назад
+        bool finished = Vector3.Dot((p_target_position - target).normalized, dir) < 0;
+        // Snaps exactly onto the target, so overshoot never builds up. The position stays put when
+        // it already equals the target, because the direction is zero, and the method returns
+        // false.
+        if (finished) {
+            p_position = p_target_position;
+        } else {
+            p_position = target;
+        }
+        return finished;
+    }
+}
