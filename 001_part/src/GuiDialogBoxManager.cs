@@ -185,7 +185,7 @@ public static class GuiDialogBoxManager
     /// <param name="p_text"> Text of message. </param>
     /// <param name="p_caption">Caption of window with message box. </param>
     /// <param name="p_ok_handler">OK button handler.</param>
-    public static void ShowDialogOk(string p_text, string p_caption, Action p_ok_handler)
+    public static void ShowDialogOk(string p_text, string p_caption, Action p_ok_handler = null)
     {
         var dlg = new DialogBox
         {

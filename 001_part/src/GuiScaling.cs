@@ -112,15 +112,15 @@ public static class GuiScaling
 				// Correct shifting relative to screen center.
 				if (screenRect.xMax > Screen.width)
 				{
-					var shift = (screenRect.xMax - Screen.width) / 2;
-					screenRect.xMin = -shift;
-					screenRect.xMax -= shift;
+					var shiftX = (screenRect.xMax - Screen.width) / 2;
+					screenRect.xMin = -shiftX;
+					screenRect.xMax -= shiftX;
 				}
 				else if (screenRect.yMax > Screen.height)
 				{
-					var shift = (screenRect.yMax - Screen.height) / 2;
-					screenRect.yMin = -shift;
-					screenRect.yMax -= shift;
+					var shiftY = (screenRect.yMax - Screen.height) / 2;
+					screenRect.yMin = -shiftY;
+					screenRect.yMax -= shiftY;
 				}
 				break;
 

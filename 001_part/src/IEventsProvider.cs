@@ -7,7 +7,8 @@ internal enum SendEventOptions : int
 {
 	RequireReceiver = 1,
 	DontRequireReceiver = 2,
-	DontShowDiagnosticMessage = 4
+	DontShowDiagnosticMessage = 4,
+	ProcessHandlersAnyway = 8
 }
 
 /// Определяет интерфейс для объекта, который хочет предоставить источник

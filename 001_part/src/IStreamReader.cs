@@ -1,6 +1,4 @@
 using System;
-using ICSharpCode.SharpZipLib.Checksums;
-using ICSharpCode.SharpZipLib.Zip;
 
 /// Интерфейс для потока, в котором данные считываются.
 public interface IStreamReader

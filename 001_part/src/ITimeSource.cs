@@ -1,4 +1,3 @@
-using Wintellect.PowerCollections;
 
 /// Определяет контракт источника системного времени.
 public interface ITimeSource

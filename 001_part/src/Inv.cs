@@ -1,7 +1,7 @@
 using System;
 
 // класс для подтверждения инвариантов контракта
-public class Inv {
+public static class Inv {
     public static void Ensure(bool invCondition) {
         if (!invCondition) {
             throw new Exception("Invariant fail");
@@ -20,7 +20,7 @@ public class Inv {
     /// <summary>
     /// Returns its argument so the check can be used inline in an expression.
     /// </summary>
-    public static T NotNull<T>(T obj) where T : class {
+    public static T NotNull<T>(this T obj) where T : class {
         Ensure(obj != null, "Object of type [{0}] is NULL !", typeof(T).ToString());
         return obj;
     }

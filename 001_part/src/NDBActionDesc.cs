@@ -43,7 +43,7 @@ public class NDBActionDesc : ParametersStorage, IGraphObject, INDBEventsProvider
             return GetParam<List<INDBEventDesc>>("#m_exposed_events", () => { 
                 List<INDBEventDesc> evs = new List<INDBEventDesc>();
 
-                ReflectionHelper.ObjectEventDesc[] typeExposedEvents = ReflectionHelper.GetEventsExposedByType(actionType, null);
+                List<ReflectionHelper.ObjectEventDesc> typeExposedEvents = ReflectionHelper.GetEventsExposedByType(actionType, null);
                 foreach (var exposedEventDesc in typeExposedEvents)
                 {
                     evs.Add(new EventDesc() { 

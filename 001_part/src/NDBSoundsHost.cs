@@ -62,7 +62,7 @@ public class NDBSoundsHost : MonoBehaviour
         m_already_played = true;
 
         AudioClip clip = GetAudioClip();
-        SoundChannelType channelType = IsSingleSound ? SoundChannelType.Single : SoundChannelType.Effects;
+        SoundChannelType channelType = IsSingleSound ? SoundChannelType.DefaultSingle : SoundChannelType.Default;
 
         MonoBehaviourWrappedSingleton<Events>.Self.Send<PlaySoundDesc>("NDBook.Sound.Play", new PlaySoundDesc
         {

@@ -159,9 +159,9 @@ public class NDBook : MonoBehaviour
                     Changer.SetActiveRecursively(false);
                     m_page_changing_in_progress = false;
 
-                    if (result == PageChangingResult.Completed)
+                    if (result == PageChangingResult.IsChanged)
                     {   // if page switched - we need perform few actions:
-                        // The index is set only on Completed, so a cancelled turn keeps the old
+                        // The index is set only on IsChanged, so a cancelled turn keeps the old
                         // index.
                         m_active_page_index = p_new_page_index;
 

@@ -22,7 +22,7 @@ public static class Utils
         return null;
     }
 
-    public static T GetOrAddcomponent<T>(GameObject p_gameobject) where T : Component
+    public static T GetOrAddcomponent<T>(this GameObject p_gameobject) where T : Component
     {
         T comp = p_gameobject.GetComponent<T>();
         if (comp == null)
