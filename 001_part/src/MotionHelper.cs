@@ -10,10 +10,10 @@ public static class MotionHelper {
         // определяем "новую" точку после "шага" в заданном направлении
         var target = p_position + dir * p_step;
         // определяем, не повернуло ли движение назад
-        bool finished = Vector3.Dot((p_target_position - target).normalized, dir) < 0;
-        // Snaps exactly onto the target, so overshoot never builds up. The position stays put when
-        // it already equals the target, because the direction is zero, and the method returns
-        // false.
+        // A step that lands exactly on the target, or starts there, leaves no direction to the
+        // target, which also counts as finished.
+        bool finished = Vector3.Dot((p_target_position - target).normalized, dir) <= 0;
+        // Snaps exactly onto the target, so overshoot never builds up.
         if (finished) {
             p_position = p_target_position;
         } else {

@@ -83,7 +83,7 @@ public class NDBooksShell : MonoBehaviour
     void PreloadBooks()
     {
         // RootBundlesPath may be a file URL; DirectoryInfo needs a plain path.
-        String BUNDLE_ROOT = "file:///";
+        String BUNDLE_ROOT = "file://";
 
         String bundlesPath = AssetBundleManager.Instance.RootBundlesPath;
         if (bundlesPath.StartsWith(BUNDLE_ROOT))
