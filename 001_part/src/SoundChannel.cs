@@ -177,6 +177,10 @@ class SoundChannel
         // fades can rescale it.
         GetSourceState(source).BaseVolume = p_volume;
 
+        // Started before the loops counter, which takes a source that is not playing for a finished
+        // play.
+        source.Play();
+
         // Реалзиация плэй листов
         if (p_repeats < 0)
         {
@@ -192,8 +196,6 @@ class SoundChannel
                 Host.StartCoroutine(StartPlaybackLoopsCounter(source, p_repeats));
             }
         }
-
-        source.Play();
     }
 
     #endregion

@@ -27,6 +27,7 @@ public static class Program
             {
                 if (w[0] == "quit") break;
                 Run(w);
+                Status();
             }
             catch (Exception e)
             {
@@ -57,6 +58,22 @@ public static class Program
             default:
                 throw new ArgumentException("unknown command");
         }
+    }
+
+    /// <summary>Prints what the user sees: the book's page, the index and the narration with its
+    /// highlighted text, or what the shell's GUI shows.</summary>
+    static void Status()
+    {
+        NDBook book = (NDBook)UnityEngine.Object.FindObjectOfType(typeof(NDBook));
+        if (book == null)
+        {
+            foreach (GuiDraw d in GuiLog.Drawn) Console.WriteLine("-- frame {0}: GUI {1}", Time.frameCount, d);
+            return;
+        }
+        SpriteText text = (SpriteText)UnityEngine.Object.FindObjectOfType(typeof(SpriteText));
+        Console.WriteLine("-- frame {0}: page {1} of {2}, index {3}, narration {4}, text \"{5}\"", Time.frameCount,
+            PUBLIC.CurrentPageNo + 1, PUBLIC.TotalPagesCount, Events.Self.SendR<bool>("NDBook.Game.IndexIsActive") ? "shown" : "hidden",
+            PUBLIC.DictorIsPlayed ? "playing" : "off", text != null ? text.Text : string.Empty);
     }
 
     /// <summary>Presses at the point for one frame and releases it the next.</summary>

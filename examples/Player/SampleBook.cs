@@ -84,7 +84,7 @@ public static class SampleBook
         index.PageBlocks = Asset("Blocks", root, Vector3.zero);
         for (int i = 0; i < Pages.Length; i++)
         {
-            GameObject element = Asset("Element-" + (i + 1), index.PageBlocks, new Vector3((i - 1) * 300f, 0f, 0f), typeof(NDBIndexElement));
+            GameObject element = Asset("Element-" + (i + 1), index.PageBlocks, new Vector3(i * 300f, 0f, 0f), typeof(NDBIndexElement));
             element.GetComponent<NDBIndexElement>().PageIndex = i;
             UIButton button = element.AddComponent<UIButton>();
             button.width = 200f;

@@ -1,0 +1,299 @@
+// The player's jobs run from its start as the example joins it: the sample book, the start scene,
+// the player scene and the shell, driven by frames and the user's input.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using UIES;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+namespace NDBook.Tests
+{
+    /// <summary>Records the string messages sent to a page's objects.</summary>
+    public class MessageRecorder : MonoBehaviour
+    {
+        public List<string> Messages = new List<string>();
+        void CatchMessage(string p_message) { Messages.Add(p_message); }
+    }
+
+    public class PlayerTests : EngineTest
+    {
+        readonly string m_folder = Path.Combine(Path.GetTempPath(), "ndbook-test-" + Guid.NewGuid().ToString("N"));
+
+        public override void Dispose()
+        {
+            base.Dispose();
+            if (Directory.Exists(m_folder)) Directory.Delete(m_folder, true);
+        }
+
+        static NDBPage Page { get { return (NDBPage)Object.FindObjectOfType(typeof(NDBPage)); } }
+
+        static T Find<T>() where T : Object { return (T)Object.FindObjectOfType(typeof(T)); }
+
+        static void TapOn(GameObject p_object)
+        {
+            Vector3 p = Camera.main.WorldToScreenPoint(p_object.transform.position);
+            Program.Tap(p.x, p.y);
+        }
+
+        static GameObject Child(GameObject p_root, string p_name)
+        {
+            return p_root.GetComponentsInChildren<Transform>(true).First(t => t.name == p_name).gameObject;
+        }
+
+        void StartBook()
+        {
+            SampleBook.Setup(m_folder);
+            UnityHost.LoadScene(SampleBook.StartScene);
+            Assert.True(UnityHost.StepUntil(() => Page != null && Page.PageInstance != null, 100));
+            UnityHost.Step(2);
+        }
+
+        static bool Turned(int p_page)
+        {
+            return UnityHost.StepUntil(() => PUBLIC.CurrentPageNo == p_page && !Find<PageRoller>(), 300);
+        }
+
+        [Fact]
+        public void StartLoadsBundlesIntoPlayerScene()
+        {
+            SampleBook.Setup(m_folder);
+            UnityHost.LoadScene(SampleBook.StartScene);
+            UnityHost.Step();
+            Assert.Contains(GuiLog.Drawn, d => d.Kind == "DrawTexture" && d.Image == Find<NDBookMain>().LoadImage);
+
+            Assert.True(UnityHost.StepUntil(() => Application.loadedLevelName == SampleBook.PlayerScene, 50));
+            NDBookStarupParameters parameters = NDBookStarupParameters.Instance;
+            Assert.Equal(SampleBook.Pages, parameters.Pages);
+            Assert.Equal("file://" + SampleBook.StreamingAssets + "/", parameters.BundlePath);
+            Assert.Equal(768, parameters.Parameters.ScreenHeight);
+            Assert.Equal("Book-Index", parameters.BookIndexPrefab.name);
+        }
+
+        [Fact]
+        public void MissingBundleIsLoggedAndPlayerStays()
+        {
+            SampleBook.Setup(m_folder);
+            File.Delete(SampleBook.StreamingAssets + "/Book-Description.bundle");
+            UnityHost.LoadScene(SampleBook.StartScene);
+            UnityHost.Step(20);
+            Assert.True(Logged("Couldn't open file " + SampleBook.StreamingAssets + "/Book-Description.bundle"));
+            Assert.Equal(SampleBook.StartScene, Application.loadedLevelName);
+        }
+
+        [Fact]
+        public void PlayerStartShowsFirstPage()
+        {
+            StartBook();
+            Camera cam = Camera.main;
+            Assert.True(cam.orthographic);
+            Assert.Equal(384f, cam.orthographicSize);
+            Assert.Equal(new Color(0.9f, 0.85f, 0.7f, 1f), cam.backgroundColor);
+            Assert.Equal(1024, Find<NDBManager>().TargetScreenWidth);
+
+            Assert.Equal(0, PUBLIC.CurrentPageNo);
+            Assert.Equal(3, PUBLIC.TotalPagesCount);
+            Assert.Equal("Page-1(Clone)", Page.name);
+            Assert.Equal(LayerMask.NameToLayer("Default"), Page.PageRoot.layer);
+            Assert.Equal("Once upon a time there was a little book that turned its own pages.", Find<SpriteText>().Text);
+            AudioSource ambient = Find<NDBSoundSystem>().GetComponents<AudioSource>().Single(s => s.isPlaying);
+            Assert.Equal("Page-1-Ambient", ambient.clip.name);
+            Assert.True(ambient.loop);
+
+            DefaultPageController controller = Find<DefaultPageController>();
+            Assert.False(controller.PrevButton.GetComponent<Renderer>().enabled);
+            Assert.True(controller.NextButton.GetComponent<Renderer>().enabled);
+        }
+
+        [Fact]
+        public void PageButtonsAndCallsTurnPages()
+        {
+            StartBook();
+            NDBPage first = Page;
+            TapOn(Find<DefaultPageController>().NextButton.gameObject);
+            UnityHost.Step(10);
+            PageRoller roller = Find<PageRoller>();
+            Assert.NotNull(roller);
+            Texture turning = Child(roller.gameObject, "page1").GetComponent<Renderer>().material.mainTexture;
+            Assert.IsType<RenderTexture>(turning);
+            Assert.Equal(1024, turning.width);
+
+            Assert.True(Turned(1));
+            Assert.True(first == null);
+            Assert.Equal("Page-2(Clone)", Page.name);
+            Assert.True(Find<DefaultPageController>().PrevButton.GetComponent<Renderer>().enabled);
+
+            PUBLIC.SwitchToPreviousPage();
+            Assert.True(Turned(0));
+            PUBLIC.SwitchToPage(2);
+            Assert.True(Turned(2));
+            Assert.False(Find<DefaultPageController>().NextButton.GetComponent<Renderer>().enabled);
+            PUBLIC.SwitchToNextPage();
+            UnityHost.Step(10);
+            Assert.Null(Find<PageRoller>());
+            Assert.Equal(2, PUBLIC.CurrentPageNo);
+        }
+
+        [Fact]
+        public void SwipeTurnsOnlyFromTheEdgeBandWhenEnabled()
+        {
+            StartBook();
+            Program.Swipe(600, 400, 100, 400);
+            UnityHost.Step(10);
+            Assert.Null(Find<PageRoller>());
+
+            PUBLIC.PageSwitchBySideIsEnabled = false;
+            Assert.False(PUBLIC.PageSwitchBySideIsEnabled);
+            Program.Swipe(950, 400, 100, 400);
+            UnityHost.Step(10);
+            Assert.Null(Find<PageRoller>());
+
+            PUBLIC.PageSwitchBySideIsEnabled = true;
+            Program.Swipe(950, 400, 100, 400);
+            Assert.True(Turned(1));
+        }
+
+        [Fact]
+        public void SwipeReleasedBeforeHalfwayFallsBack()
+        {
+            StartBook();
+            NDBPage first = Page;
+            Program.Swipe(950, 400, 800, 400);
+            Assert.True(UnityHost.StepUntil(() => !Find<PageRoller>(), 300));
+            UnityHost.Step(2);
+            Assert.Equal(0, PUBLIC.CurrentPageNo);
+            Assert.True(first == Page);
+            Assert.True(first.PageRoot.activeSelf);
+        }
+
+        [Fact]
+        public void IndexShowsPansPicksAndQuits()
+        {
+            StartBook();
+            NDBPage first = Page;
+            UnityHost.PressKey(KeyCode.Menu);
+            Assert.True(UnityHost.StepUntil(() => Events.Self.SendR<bool>("NDBook.Game.IndexIsActive"), 100));
+            DefaultBookIndex index = Find<DefaultBookIndex>();
+            Assert.False(first.PageRoot.activeSelf);
+
+            TapOn(index.ButtonNext);
+            UnityHost.Step(40);
+            Assert.Equal(-300f, index.PageBlocks.transform.localPosition.x, 3);
+
+            TapOn(Child(index.gameObject, "Element-3"));
+            Assert.True(UnityHost.StepUntil(() => Find<DefaultBookIndex>() == null, 100));
+            Assert.Equal(2, PUBLIC.CurrentPageNo);
+            Assert.Equal("Page-3(Clone)", Page.name);
+            Assert.True(Page.PageRoot.activeSelf);
+
+            UnityHost.PressKey(KeyCode.Escape);
+            UnityHost.Step();
+            Assert.True(UnityHost.QuitRequested);
+        }
+
+        [Fact]
+        public void MissingPageBundleIsLoggedAndPlayerGoesOn()
+        {
+            StartBook();
+            File.Delete(SampleBook.StreamingAssets + "/Page-2");
+            PUBLIC.SwitchToNextPage();
+            UnityHost.Step(20);
+            Assert.True(Logged("Fail to load page [1] bundle by URL 'file://" + SampleBook.StreamingAssets + "/Page-2'"));
+            Assert.Equal(0, PUBLIC.CurrentPageNo);
+            Assert.Equal("Page-1(Clone)", Page.name);
+        }
+
+        [Fact]
+        public void NarrationPlaysStopsAndFinishes()
+        {
+            StartBook();
+            MessageRecorder recorder = Page.gameObject.AddComponent<MessageRecorder>();
+            List<string> events = new List<string>();
+            Events.Self.Subscribe<AudioSource>("NDBook.Sound.DictorAudioStarted", s => events.Add("started " + s.clip.name));
+            Events.Self.Subscribe("NDBook.Sound.DictorAudioStoped", () => events.Add("stopped"));
+
+            Events.Self.Send("NDBook.Game.AnnouncerEnabled");
+            Assert.True(PUBLIC.DictorIsPlayed);
+            Events.Self.Send("NDBook.Game.AnnouncerDisabled");
+            Assert.False(PUBLIC.DictorIsPlayed);
+
+            Events.Self.Send("NDBook.Game.AnnouncerEnabled");
+            UnityHost.Step(190);
+            Assert.True(PUBLIC.DictorIsPlayed);
+            UnityHost.Step(20);
+            Assert.False(PUBLIC.DictorIsPlayed);
+            Assert.Equal(new[] { "started Page-1-Narration", "stopped", "started Page-1-Narration", "stopped" }, events);
+            Assert.Equal(new[] { "NDDICTOR-STARTED", "NDDICTOR-STOPED", "NDDICTOR-STARTED", "NDDICTOR-FINISHED" },
+                recorder.Messages.Where(m => m.StartsWith("NDDICTOR")));
+        }
+
+        [Fact]
+        public void AmbientCrossFadesAndChannelsKeepTheirRules()
+        {
+            StartBook();
+            AudioSource[] Playing() { return Find<NDBSoundSystem>().GetComponents<AudioSource>().Where(s => s.isPlaying).ToArray(); }
+            PUBLIC.SwitchToNextPage();
+            Assert.True(Turned(1));
+            Assert.Equal(new[] { "Page-1-Ambient", "Page-2-Ambient" }, Playing().Select(s => s.clip.name).OrderBy(n => n));
+            UnityHost.Step(110);
+            Assert.Equal("Page-2-Ambient", Playing().Single().clip.name);
+
+            AudioClip blip = UnityHost.NewAudioClip("blip", 0.3f);
+            Events.Self.Send("NDBook.Sound.Play", new PlaySoundDesc { Channel = SoundChannelType.Default, Clip = blip, Repeats = 3 });
+            Events.Self.Send("NDBook.Sound.Play", new PlaySoundDesc { Channel = SoundChannelType.Default, Clip = blip, Volume = 0f });
+            Events.Self.Send("NDBook.Sound.Play", new PlaySoundDesc { Channel = SoundChannelType.DefaultSingle, Clip = blip });
+            Events.Self.Send("NDBook.Sound.Play", new PlaySoundDesc { Channel = SoundChannelType.DefaultSingle, Clip = blip });
+            Assert.Equal(3, Playing().Length);
+            UnityHost.Step(40);
+            Assert.Equal(new[] { "blip", "Page-2-Ambient" }, Playing().Select(s => s.clip.name).OrderBy(n => n));
+            UnityHost.Step(20);
+            Assert.Equal("Page-2-Ambient", Playing().Single().clip.name);
+        }
+
+        [Fact]
+        public void ShellShowsCoverAndStartsTheBook()
+        {
+            SampleBook.Setup(m_folder);
+            UnityHost.LoadScene(SampleBook.ShellScene);
+            Assert.True(UnityHost.StepUntil(() => GuiLog.Drawn.Exists(d => d.Kind == "Button"), 20));
+            GuiDraw cover = GuiLog.Drawn.Find(d => d.Kind == "Button");
+            Assert.Equal(new Vector2(300, 200), new Vector2(cover.Image.width, cover.Image.height));
+            Assert.Contains(GuiLog.Drawn, d => d.Kind == "Label" && d.Text == "The Little Book");
+
+            UnityHost.SetMouse(cover.ScreenRect.center.x, Screen.height - cover.ScreenRect.center.y, true);
+            UnityHost.Step();
+            UnityHost.SetMouse(0, 0, false);
+            Assert.True(UnityHost.StepUntil(() => Page != null && Page.PageInstance != null, 100));
+            Assert.Equal(SampleBook.PlayerScene, Application.loadedLevelName);
+            Assert.Equal(3, PUBLIC.TotalPagesCount);
+        }
+
+        [Fact]
+        public void BundleManagerCachesJoinsAndReportsBatches()
+        {
+            SampleBook.Setup(m_folder);
+            UnityHost.LoadScene(SampleBook.ShellScene);
+            AssetBundleManager manager = Find<AssetBundleManager>();
+            List<AssetBundle> got = new List<AssetBundle>();
+            int batches = 0;
+            AssetBundleLoader[] Loaders(params string[] p_paths) { return p_paths.Select(p => new AssetBundleLoader(p, got.Add)).ToArray(); }
+
+            manager.RunLoaders(Loaders("sample-osx.bundle", "SAMPLE-osx.bundle"), () => batches++);
+            manager.RunLoaders(Loaders("sample-osx.bundle"), () => batches++);
+            Assert.Single(Find<WWWManager>().GetActiveWWW());
+            Assert.Empty(got);
+            UnityHost.Step(3);
+            Assert.Equal(3, got.Count);
+            Assert.Single(got.Distinct());
+            Assert.Equal(2, batches);
+
+            manager.RunLoaders(Loaders("sample-osx.bundle"), null);
+            Assert.Equal(4, got.Count);
+            Assert.Same(got[0], got[3]);
+            UnityHost.Step(3);
+            Assert.Equal(2, batches);
+        }
+    }
+}
