@@ -55,7 +55,7 @@ public static class Drawing
 		Matrix4x4 saveMatrix = GUI.matrix;
 
 		// Translate to the start point and rotate around it.
-		Vector2 scaleSnap = new Vector3(p_a.x, p_a.y - p_width / 2);
+		Vector2 scaleSnap = p_a;
 		GUI.matrix = Matrix4x4.TRS(scaleSnap, Quaternion.identity, Vector3.one);
 		GUIUtility.RotateAroundPivot(angle, scaleSnap);
 
@@ -63,7 +63,7 @@ public static class Drawing
 		GUI.matrix = saveMatrix * GUI.matrix;
 
 		// Finally, draw the raster line (texture).
-		GUI.DrawTexture(new Rect(0f, 0f, direction.magnitude, p_width), TexturePoint);
+		GUI.DrawTexture(new Rect(0f, -p_width / 2, direction.magnitude, p_width), TexturePoint);
 
 		// Restore GUI matrix.
 		GUI.matrix = saveMatrix;

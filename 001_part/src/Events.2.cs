@@ -311,8 +311,8 @@ sealed class Events : MonoBehaviourWrappedSingleton<Events> {
         // если результат яавляется не void - не было обработчиков - шлём синхронно
         if (isVoidReturnType || !isVoidReturnType && !handled) {
             try {
-                // ProcessHandlersAnyway is passed so a missing synchronous handler does not throw
-                // here; the requested options are applied further down.
+                // ProcessHandlersAnyway carries RequireReceiver, so a missing synchronous handler
+                // throws into the catch below; the requested options are applied further down.
                 R result = SendR<R, P>(eventName, parameter, SendEventOptions.ProcessHandlersAnyway);
                 handler(result);
                 handled = true;

@@ -43,7 +43,7 @@ public static class GameUtils
 
     /// <summary>
     /// Sends a Unity message to every object of the page: its PageRoot when it has one, else its own
-    /// hierarchy. No receiver is required.
+    /// hierarchy and the objects its NDBObjects built, which stay outside it. No receiver is required.
     /// </summary>
     public static void SendPageUnityMessage(NDBPage p_page, string p_method, object p_value)
     {
@@ -53,10 +53,15 @@ public static class GameUtils
         }
 
         GameObject root = p_page.PageRoot != null ? p_page.PageRoot : p_page.gameObject;
-        Utils.ProcessTransformHierarchy(root.transform, (GameObject o) =>
+        Action<GameObject> send = null;
+        send = (GameObject top) => Utils.ProcessTransformHierarchy(top.transform, (GameObject o) =>
         {
             o.SendMessage(p_method, p_value, SendMessageOptions.DontRequireReceiver);
+            NDBObject ndb_object = o.GetComponent<NDBObject>();
+            if (p_page.PageRoot == null && ndb_object != null && ndb_object.ChildrenInstances != null)
+                ndb_object.ChildrenInstances.ForEach(send);
         });
+        send(root);
     }
 
     public static void ForEachComponent<T>(GameObject p_root, Action<T> p_action) where T : Component

@@ -8,7 +8,7 @@ internal enum SendEventOptions : int
 	RequireReceiver = 1,
 	DontRequireReceiver = 2,
 	DontShowDiagnosticMessage = 4,
-	ProcessHandlersAnyway = 8
+	ProcessHandlersAnyway = RequireReceiver | 8
 }
 
 /// Определяет интерфейс для объекта, который хочет предоставить источник

@@ -125,7 +125,8 @@ public class NDBInstanceId {
         // Throws if the string lacks a numeric prefix before the colon.
         m_up_levels = int.Parse( path_info[ 0 ] );
 
-        string[] uids = path_info[ 1 ].Split( ';' );
+        // A path to the context object itself or to an ancestor has no ids after the colon.
+        string[] uids = path_info[ 1 ].Split( new char[] { ';' }, StringSplitOptions.RemoveEmptyEntries );
         m_ids = new Guid[ uids.Length ];
 
         for (int u = 0; u < uids.Length; ++u ) {

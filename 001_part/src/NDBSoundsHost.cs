@@ -45,9 +45,19 @@ public class NDBSoundsHost : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Plays the entry of that name as PlaySound plays its choice; an unknown name plays nothing.
+    /// </summary>
     public void PlayNamedSound(string p_name)
     {
-        Logs.LogE(@"Attempt to Call NDBSoundHost.PlayNamedSound( ""'{0}'"" ) - this method isn't implemented !", p_name);
+        SoundEntry entry = Sounds == null ? null : Sounds.Find(e => e.SoundName == p_name);
+        if (entry == null)
+        {
+            Logs.LogW("There is no sound [{0}] within [{1}]", p_name, gameObject);
+            return;
+        }
+
+        PlayClip(entry.Clip);
     }
 
     void PlaySound()
@@ -61,13 +71,17 @@ public class NDBSoundsHost : MonoBehaviour
         // clip.
         m_already_played = true;
 
-        AudioClip clip = GetAudioClip();
+        PlayClip(GetAudioClip());
+    }
+
+    void PlayClip(AudioClip p_clip)
+    {
         SoundChannelType channelType = IsSingleSound ? SoundChannelType.DefaultSingle : SoundChannelType.Default;
 
         MonoBehaviourWrappedSingleton<Events>.Self.Send<PlaySoundDesc>("NDBook.Sound.Play", new PlaySoundDesc
         {
             Channel = channelType,
-            Clip = clip,
+            Clip = p_clip,
             Repeats = RepeatsCount,
             Volume = Volume
         });

@@ -17,14 +17,19 @@ public class ObjBase : MonoBehaviour
 
     /// <summary>
     /// Sends the message to CatchMessage of every object of the page this object is on; it hides
-    /// Unity's SendMessage, which would look for a method of that name.
+    /// Unity's SendMessage, which would look for a method of that name. In a book the page is under
+    /// this object's root; an object built by a page shown alone is a root of its own, and the page
+    /// is then the one shown.
     /// </summary>
     public new void SendMessage(string message)
     {
-        Utils.ProcessTransformHierarchy(transform.root, (GameObject o) =>
+        NDBPage page = transform.root.GetComponentInChildren<NDBPage>();
+        if (page == null)
         {
-            o.SendMessage("CatchMessage", message, SendMessageOptions.DontRequireReceiver);
-        });
+            page = GameUtils.GetActivePage();
+        }
+
+        GameUtils.SendPageUnityMessage(page, "CatchMessage", message);
     }
 
     /// <summary>

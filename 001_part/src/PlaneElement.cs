@@ -185,8 +185,6 @@ public class PlaneElement : MonoBehaviour
             },
 
             triangles = new[] { 0, 1, 2, 2, 3, 0 },
-
-            bounds = new Bounds(),
         };
 
         return mesh;

@@ -38,14 +38,13 @@ public class PlaneElementText : MonoBehaviour
 				var letter_width = wide_to_height * Height;
 				letter.Size = new Vector2(letter_width, Height);
 				
-				// The total includes one trailing Space after the last letter, so the row sits
-				// Space/2 left of centre. Example: two letters 1 wide, Space 0.5 give width 3 and
-				// centres at -1 and 0.5.
+				// The total includes one trailing Space after the last letter, which the offset
+				// leaves out so the row is centred.
 				letters_width += letter_width + Space;
 			}
 			// Each step adds half the previous width, Space and half the next width, so letters
 			// touch with exactly Space between them.
-			var offset = -letters_width/2;
+			var offset = -(letters_width - Space)/2;
 			foreach(var letter in letters){
 				offset += letter.Size.x/2;
 				letter.transform.localPosition = new Vector3(offset, 0, 0);

@@ -347,7 +347,7 @@ public sealed class RWStream : Stream, IStreamReader, IStreamWriter
 
     void IStreamWriter.WriteByte(byte p_val)
     {
-        writeBuffer(BitConverter.GetBytes((short)p_val));
+        WriteByte(p_val);
     }
 
     #endregion

@@ -100,7 +100,7 @@ public static class ValueToStringEncoder
         RegisterTypeEncoder(typeof (NDBInstanceId),
             (objInstanceId) =>
                 {
-                    return (objInstanceId as NDBInstanceId).GetEncodededPath();
+                    return (objInstanceId as NDBInstanceId).encodedPath;
                 },
             (strObjInstanceId) =>
                 {
@@ -209,9 +209,8 @@ public static class ValueToStringEncoder
             }
             catch (System.Exception)
             {
-                // GetMethod("Parse") with no signature throws AmbiguousMatchException on
-                // overloaded types; the outer catch turns that into false.
-                parse_method = scalar_type.GetMethod("Parse");
+                // Without Parse(string) the invoke throws; the outer catch turns that into false.
+                parse_method = scalar_type.GetMethod("Parse", new[] { typeof(string) });
                 p_scalar = parse_method.Invoke(null, new object[] { p_str });
             }
         }

@@ -39,14 +39,16 @@ namespace UnityEngine
     [Serializable]
     public class AnimationCurve
     {
-        private readonly List<Keyframe> m_Keys = new List<Keyframe>();
+        [SerializeField] private List<Keyframe> m_Keys = new List<Keyframe>();
+        [SerializeField] private WrapMode m_PreWrapMode;
+        [SerializeField] private WrapMode m_PostWrapMode;
 
         public AnimationCurve() { }
 
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
 
-        public WrapMode preWrapMode { get; set; }
-        public WrapMode postWrapMode { get; set; }
+        public WrapMode preWrapMode { get { return m_PreWrapMode; } set { m_PreWrapMode = value; } }
+        public WrapMode postWrapMode { get { return m_PostWrapMode; } set { m_PostWrapMode = value; } }
 
         public Keyframe[] keys
         {

@@ -41,7 +41,7 @@ namespace UnityEngine
         {
             if (p_other == null) return IsDead(this);
             Object other = p_other as Object;
-            return other != null ? this == other : false;
+            return !ReferenceEquals(other, null) && this == other;
         }
 
         public override int GetHashCode() { return m_id; }

@@ -112,19 +112,23 @@ namespace UnityEngine
     {
         [SerializeField] internal bool m_enabled = true;
         [SerializeField] internal Material m_material;
+        [NonSerialized] bool m_material_is_own;
 
         public bool enabled { get { return m_enabled; } set { m_enabled = value; } }
 
-        public Material sharedMaterial { get { return m_material; } set { m_material = value; } }
+        public Material sharedMaterial { get { return m_material; } set { m_material = value; m_material_is_own = false; } }
 
+        /// <summary>Like Unity, the first read gives this renderer its own copy of a shared material.</summary>
         public Material material
         {
             get
             {
                 if (m_material == null) m_material = new Material((Shader)null);
+                else if (!m_material_is_own) m_material = new Material(m_material) { name = m_material.name + " (Instance)" };
+                m_material_is_own = true;
                 return m_material;
             }
-            set { m_material = value; }
+            set { m_material = value; m_material_is_own = true; }
         }
 
         public bool isVisible { get { return m_enabled && m_game_object.activeInHierarchy; } }
