@@ -71,7 +71,7 @@ namespace NDBook.Tests
         T Get<T>(string p_path) where T : Component
         {
             Transform t = m_page.transform;
-            foreach (string name in p_path.Split('/')) t = t.Find(name);
+            foreach (string name in p_path.Split('/')) t = Enumerable.Range(0, t.childCount).Select(t.GetChild).First(c => c.name == name);
             return t.GetComponent<T>();
         }
 
@@ -265,7 +265,7 @@ namespace NDBook.Tests
                 Add(states.gameObject, "Placeholder", 0f, 0f);
             });
             Transform states = Get<Transform>("States");
-            Func<string> shown = () => string.Join(",", states.Cast<Transform>().Select(t => t.name));
+            Func<string> shown = () => string.Join(",", Enumerable.Range(0, states.childCount).Select(i => states.GetChild(i).name));
             Assert.Equal("Idle(Clone)", shown());
             Assert.Equal(states.position, states.GetChild(0).position);
 

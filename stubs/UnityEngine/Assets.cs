@@ -26,10 +26,6 @@ namespace UnityEngine
     {
         internal Object[] m_assets = new Object[0];
 
-        public Object mainAsset { get { return m_assets.Length > 0 ? m_assets[0] : null; } }
-
-        public bool Contains(string p_name) { return Load(p_name) != null; }
-
         public Object Load(string p_name) { return Load(p_name, typeof(Object)); }
 
         public Object Load(string p_name, Type p_type)
@@ -41,8 +37,6 @@ namespace UnityEngine
             }
             return null;
         }
-
-        public Object[] LoadAll() { return Array.FindAll(m_assets, a => !IsDead(a)); }
 
         /// <summary>Unloads the bundle; with true the assets loaded from it are destroyed as well.</summary>
         public void Unload(bool p_unload_all_loaded_objects)

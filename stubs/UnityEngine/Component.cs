@@ -88,27 +88,7 @@ namespace UnityEngine
             return Engine.StartCoroutine(this, p_routine);
         }
 
-        public Coroutine StartCoroutine(string p_method_name)
-        {
-            object result = Engine.InvokeMessage(this, p_method_name, null, false);
-            IEnumerator routine = result as IEnumerator;
-            return routine != null ? StartCoroutine(routine) : null;
-        }
-
         public void StopAllCoroutines() { Engine.StopCoroutines(this); }
-
-        public void StopCoroutine(Coroutine p_routine) { if (p_routine != null) p_routine.m_stopped = true; }
-
-        public void Invoke(string p_method_name, float p_delay)
-        {
-            StartCoroutine(InvokeLater(p_method_name, p_delay));
-        }
-
-        IEnumerator InvokeLater(string p_method_name, float p_delay)
-        {
-            yield return new WaitForSeconds(p_delay);
-            Engine.InvokeMessage(this, p_method_name, null, false);
-        }
 
         public bool useGUILayout = true;
 

@@ -173,13 +173,6 @@ namespace UnityEngine
             return true;
         }
 
-        internal static object InvokeMessage(Component p_c, string p_name, object p_arg, bool p_unused)
-        {
-            object result;
-            TryInvoke(p_c, p_name, p_arg, out result);
-            return result;
-        }
-
         internal static bool SendMessage(GameObject p_go, string p_name, object p_arg)
         {
             bool received = false;

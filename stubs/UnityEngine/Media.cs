@@ -49,8 +49,6 @@ namespace UnityEngine
             m_time = 0f;
         }
 
-        public void Pause() { m_playing = false; }
-
         internal override void EngineEnable()
         {
             if (playOnAwake && clip != null) Play();

@@ -98,14 +98,6 @@ namespace UnityEngine
             float ny = half == 0f ? 0f : local.y / half;
             return new Vector3(px.x + (nx + 1f) * 0.5f * px.width, px.y + (ny + 1f) * 0.5f * px.height, local.z);
         }
-
-        public Vector3 ScreenToWorldPoint(Vector3 p_position)
-        {
-            Ray ray = ScreenPointToRay(p_position);
-            Vector3 forward = transform.rotation * Vector3.forward;
-            float along = orthographic ? p_position.z - nearClipPlane : p_position.z / Vector3.Dot(ray.direction, forward);
-            return ray.origin + ray.direction * along;
-        }
     }
 
     public class Renderer : Component
@@ -208,8 +200,6 @@ namespace UnityEngine
             get { return (int[])m_triangles.Clone(); }
             set { m_triangles = value == null ? new int[0] : (int[])value.Clone(); }
         }
-
-        public int vertexCount { get { return m_vertices.Length; } }
 
         public Bounds bounds { get { return m_bounds; } set { m_bounds = value; } }
 
@@ -324,15 +314,6 @@ namespace UnityEngine
         {
             if (p_x >= 0 && p_y >= 0 && p_x < m_width && p_y < m_height) m_pixels[p_y * m_width + p_x] = p_color;
         }
-
-        public Color GetPixel(int p_x, int p_y)
-        {
-            p_x = Mathf.Clamp(p_x, 0, m_width - 1);
-            p_y = Mathf.Clamp(p_y, 0, m_height - 1);
-            return m_pixels.Length == 0 ? Color.clear : m_pixels[p_y * m_width + p_x];
-        }
-
-        public Color[] GetPixels() { return (Color[])m_pixels.Clone(); }
 
         public void Apply() { }
 

@@ -1,10 +1,9 @@
 // Part of the Unity stand-in: Transform, the hierarchy and the local/world pose kept consistent through it.
-using System.Collections;
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
-    public sealed class Transform : Component, IEnumerable
+    public sealed class Transform : Component
     {
         internal Transform m_parent;
         internal readonly List<Transform> m_children = new List<Transform>();
@@ -63,11 +62,6 @@ namespace UnityEngine
         }
 
         public Vector3 eulerAngles { get { return rotation.eulerAngles; } set { rotation = Quaternion.Euler(value.x, value.y, value.z); } }
-        public Vector3 localEulerAngles { get { return m_local_rotation.eulerAngles; } set { m_local_rotation = Quaternion.Euler(value.x, value.y, value.z); } }
-
-        public Vector3 forward { get { return rotation * Vector3.forward; } }
-        public Vector3 up { get { return rotation * Vector3.up; } }
-        public Vector3 right { get { return rotation * Vector3.right; } }
 
         public Matrix4x4 localToWorldMatrix
         {
@@ -79,14 +73,6 @@ namespace UnityEngine
         }
 
         public Matrix4x4 worldToLocalMatrix { get { return localToWorldMatrix.inverse; } }
-
-        public Vector3 TransformPoint(Vector3 p_point) { return localToWorldMatrix.MultiplyPoint3x4(p_point); }
-        public Vector3 InverseTransformPoint(Vector3 p_point) { return worldToLocalMatrix.MultiplyPoint3x4(p_point); }
-        public Vector3 TransformDirection(Vector3 p_direction) { return rotation * p_direction; }
-
-        public void Translate(Vector3 p_translation) { m_local_position += p_translation; }
-
-        public void Rotate(Vector3 p_axis, float p_angle) { rotation = Quaternion.AngleAxis(p_angle, p_axis) * rotation; }
 
         /// <summary>Turns the transform about the world axis through p_point by p_angle degrees.</summary>
         public void RotateAround(Vector3 p_point, Vector3 p_axis, float p_angle)
@@ -119,15 +105,6 @@ namespace UnityEngine
 
         public Transform GetChild(int p_index) { return m_children[p_index]; }
 
-        public Transform Find(string p_name)
-        {
-            foreach (Transform child in m_children)
-            {
-                if (child.m_game_object.name == p_name) return child;
-            }
-            return null;
-        }
-
         public bool IsChildOf(Transform p_parent)
         {
             for (Transform t = this; t != null; t = t.m_parent)
@@ -136,7 +113,5 @@ namespace UnityEngine
             }
             return false;
         }
-
-        public IEnumerator GetEnumerator() { return new List<Transform>(m_children).GetEnumerator(); }
     }
 }
