@@ -33,7 +33,9 @@ public class ActionsContainer : IGraphObject
     {
         // The list is not serialized, so a loaded container that never got an action has none.
         if (m_actions == null)
+        {
             return;
+        }
         m_actions.ForEach((INDBAction action) =>
             {
                 action.Do(p_host);
