@@ -53,6 +53,10 @@ public class NDBPagesManager : MonoBehaviour, INDBPagesManager
         {
             root.RemoveFromScene((GameObject o) => Destroy(o));
         }
+        else
+        {
+            Destroy(p_page.gameObject);
+        }
 
         if (p_page.PageInstance != null)
         {
@@ -63,8 +67,6 @@ public class NDBPagesManager : MonoBehaviour, INDBPagesManager
         {
             Destroy(p_page.PageRoot);
         }
-
-        Destroy(p_page.gameObject);
 
         GameObject prefab;
         if (m_page_prefabs.TryGetValue(p_page, out prefab))

@@ -90,8 +90,6 @@ namespace UnityEngine
 
         public void StopAllCoroutines() { Engine.StopCoroutines(this); }
 
-        public bool useGUILayout = true;
-
         public static void print(object p_message) { Debug.Log(p_message); }
     }
 

@@ -12,7 +12,7 @@ namespace UnityEngine
     internal static class Engine
     {
         internal static readonly List<GameObject> s_objects = new List<GameObject>();
-        static readonly List<KeyValuePair<Object, float>> s_destroy_queue = new List<KeyValuePair<Object, float>>();
+        static readonly List<Object> s_destroy_queue = new List<Object>();
         static readonly List<Coroutine> s_polled = new List<Coroutine>();
         static List<Coroutine> s_end_of_frame = new List<Coroutine>();
         static readonly Dictionary<MonoBehaviour, List<Coroutine>> s_coroutines = new Dictionary<MonoBehaviour, List<Coroutine>>();
@@ -283,21 +283,16 @@ namespace UnityEngine
 
         // ---------------------------------------------------------------- destruction
 
-        internal static void DestroyLater(Object p_obj) { DestroyAt(p_obj, -1f); }
-
-        internal static void DestroyAt(Object p_obj, float p_time)
+        internal static void DestroyLater(Object p_obj)
         {
-            if (!Object.IsDead(p_obj)) s_destroy_queue.Add(new KeyValuePair<Object, float>(p_obj, p_time));
+            if (!Object.IsDead(p_obj)) s_destroy_queue.Add(p_obj);
         }
 
         static void ProcessDestroyQueue()
         {
-            foreach (KeyValuePair<Object, float> entry in s_destroy_queue.ToArray())
-            {
-                if (entry.Value > Time.time) continue;
-                s_destroy_queue.Remove(entry);
-                DestroyNow(entry.Key);
-            }
+            Object[] due = s_destroy_queue.ToArray();
+            s_destroy_queue.Clear();
+            foreach (Object obj in due) DestroyNow(obj);
         }
 
         internal static void DestroyNow(Object p_obj)
@@ -617,7 +612,6 @@ namespace UnityEngine
             RunMessage("Update");
             PollCoroutines();
             foreach (Component c in new List<Component>(LiveComponents<Component>())) c.EngineFrame();
-            RunMessage("LateUpdate");
             foreach (Camera cam in new List<Camera>(LiveComponents<Camera>()))
             {
                 foreach (Component c in cam.m_game_object.m_components.ToArray())

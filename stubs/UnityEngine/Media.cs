@@ -11,9 +11,6 @@ namespace UnityEngine
     {
         internal float m_length;
         public float length { get { return m_length; } }
-        public int frequency { get { return 44100; } }
-        public int channels { get { return 1; } }
-        public int samples { get { return (int)(m_length * frequency); } }
     }
 
     public sealed class AudioSource : Behaviour

@@ -53,12 +53,6 @@ namespace UnityEngine
 
         public static void Destroy(Object p_obj) { Engine.DestroyLater(p_obj); }
 
-        public static void Destroy(Object p_obj, float p_delay)
-        {
-            if (p_delay <= 0f) Destroy(p_obj);
-            else Engine.DestroyAt(p_obj, Time.time + p_delay);
-        }
-
         public static void DestroyImmediate(Object p_obj) { Engine.DestroyNow(p_obj); }
 
         public static void DestroyImmediate(Object p_obj, bool p_allow_destroying_assets) { Engine.DestroyNow(p_obj); }

@@ -12,7 +12,6 @@ namespace UnityEngine
 
         public static float time { get { return s_time; } }
         public static float deltaTime { get { return s_delta; } }
-        public static float realtimeSinceStartup { get { return s_time; } }
         public static int frameCount { get { return s_frame; } }
 
         internal static void BeginFrame()
@@ -40,7 +39,6 @@ namespace UnityEngine
         public static RuntimePlatform platform { get { return s_platform; } }
         public static string dataPath { get { return s_data_path; } }
         public static string persistentDataPath { get { return s_persistent_data_path; } }
-        public static string streamingAssetsPath { get { return s_data_path + "/StreamingAssets"; } }
         public static bool isEditor { get { return s_is_editor; } }
         public static bool isWebPlayer { get { return s_platform == RuntimePlatform.OSXWebPlayer || s_platform == RuntimePlatform.WindowsWebPlayer; } }
         public static bool isPlaying { get { return true; } }
@@ -115,7 +113,6 @@ namespace UnityEngine
         public static bool GetMouseButtonDown(int p_button) { return p_button == 0 && s_down; }
         public static bool GetMouseButtonUp(int p_button) { return p_button == 0 && s_up; }
         public static bool GetKeyDown(KeyCode p_key) { return s_keys_down.Contains(p_key); }
-        public static bool GetKey(KeyCode p_key) { return s_keys_down.Contains(p_key); }
         public static int touchCount { get { return s_touches.Length; } }
         public static Touch[] touches { get { return (Touch[])s_touches.Clone(); } }
         public static Touch GetTouch(int p_index) { return s_touches[p_index]; }
@@ -138,8 +135,6 @@ namespace UnityEngine
         public int value;
 
         public static int NameToLayer(string p_name) { return Array.IndexOf(s_names, p_name); }
-
-        public static string LayerToName(int p_layer) { return s_names[p_layer] ?? string.Empty; }
 
         internal static void Reset()
         {

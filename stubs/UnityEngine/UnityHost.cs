@@ -27,8 +27,7 @@ namespace UnityEngine
         /// <summary>Destroys every object and puts the engine back in its starting state.</summary>
         public static void Reset()
         {
-            for (int i = 0; i < 4 && Engine.s_objects.Count > 0; i++) Engine.Clear();
-            Engine.s_objects.Clear();
+            Engine.Clear();
             Time.s_time = Time.s_delta = 0f;
             Time.s_frame = 0;
             Input.Reset();
