@@ -19,23 +19,13 @@ namespace NDBook.Tests
         /// frame, where the page gets OnPageStarted and its objects "NDPAGE-READY".</summary>
         void Run(Action<GameObject> p_fill)
         {
-            UnityHost.RegisterScene("page", () =>
+            LoadPageScene(384f, () =>
             {
-                GameObject cam = new GameObject("Main Camera", typeof(Camera));
-                cam.tag = "MainCamera";
-                cam.camera.orthographic = true;
-                cam.camera.orthographicSize = 384f;
-                cam.transform.position = new Vector3(0f, 0f, -10f);
-                new GameObject("Touch", typeof(TouchDevice));
-                new GameObject("Manager", typeof(NDBManager));
-                new GameObject("Strokes", typeof(NDBStrokeProcessor));
-                new GameObject("Sound", typeof(NDBSoundSystem));
                 GameObject prefab = UnityHost.NewAsset("Page", typeof(NDBObject), typeof(NDBPage));
                 prefab.GetComponent<NDBPage>().PagePrefab = UnityHost.NewAsset("Controls");
                 p_fill(prefab);
                 m_page = (GameObject)Object.Instantiate(prefab);
             });
-            UnityHost.LoadScene("page");
             UnityHost.Step();
         }
 

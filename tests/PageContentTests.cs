@@ -58,19 +58,7 @@ namespace NDBook.Tests
         static NDBObject Play(GameObject p_prefab)
         {
             GameObject page = null;
-            UnityHost.RegisterScene("page", () =>
-            {
-                Camera cam = new GameObject("Main Camera", typeof(Camera)).GetComponent<Camera>();
-                cam.tag = "MainCamera";
-                cam.orthographic = true;
-                cam.transform.position = new Vector3(0f, 0f, -10f);
-                new GameObject("Manager", typeof(NDBManager));
-                new GameObject("Touch", typeof(TouchDevice));
-                new GameObject("Strokes", typeof(NDBStrokeProcessor));
-                new GameObject("Sound", typeof(NDBSoundSystem));
-                page = (GameObject)Object.Instantiate(p_prefab);
-            });
-            UnityHost.LoadScene("page");
+            LoadPageScene(5f, () => page = (GameObject)Object.Instantiate(p_prefab));
             return page.GetComponent<NDBObject>();
         }
 

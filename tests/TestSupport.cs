@@ -33,6 +33,26 @@ namespace NDBook.Tests
             }
         }
 
+        /// <summary>The player's scene without a book (camera, touch, manager, strokes and sound), where
+        /// NDBManager starts the page that p_build instantiates at the first frame.</summary>
+        protected static void LoadPageScene(float p_camera_size, Action p_build)
+        {
+            UnityHost.RegisterScene("page", () =>
+            {
+                Camera cam = new GameObject("Main Camera", typeof(Camera)).GetComponent<Camera>();
+                cam.tag = "MainCamera";
+                cam.orthographic = true;
+                cam.orthographicSize = p_camera_size;
+                cam.transform.position = new Vector3(0f, 0f, -10f);
+                new GameObject("Touch", typeof(TouchDevice));
+                new GameObject("Manager", typeof(NDBManager));
+                new GameObject("Strokes", typeof(NDBStrokeProcessor));
+                new GameObject("Sound", typeof(NDBSoundSystem));
+                p_build();
+            });
+            UnityHost.LoadScene("page");
+        }
+
         protected static bool Logged(string p_text)
         {
             return UnityHost.Log.Exists(e => e.Message.Contains(p_text));
