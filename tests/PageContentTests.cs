@@ -33,18 +33,6 @@ namespace NDBook.Tests
 
         static NDBActionDesc Say(string p_event, string p_message) { return Act("Action_ToLog", p_event, "message", p_message); }
 
-        /// <summary>A child description whose prefab is an NDBObject with the components.</summary>
-        static NDBObjectInstanceDesc Child(string p_name, Vector3 p_position, params Type[] p_components)
-        {
-            return new NDBObjectInstanceDesc
-            {
-                prefab = UnityHost.NewAsset(p_name, new[] { typeof(NDBObject) }.Concat(p_components).ToArray()),
-                RuntimeId = Guid.NewGuid(), transformData = new TransformState { position = p_position }, actions = new List<NDBActionDesc>()
-            };
-        }
-
-        static NDBObjectInstanceDesc State(string p_name) { NDBObjectInstanceDesc d = Child(p_name, Vector3.zero); d.isState = true; return d; }
-
         static GameObject PagePrefab(params NDBObjectInstanceDesc[] p_children)
         {
             GameObject root = UnityHost.NewAsset("page", typeof(NDBObject), typeof(NDBPage));
@@ -115,11 +103,11 @@ namespace NDBook.Tests
             Assert.Equal(new[] { true, true, true, false, false }, new[] { A, G, S1, S2, H }.Select(o => o.activeSelf));
 
             UnityHost.Step(3);
-            Assert.Equal(new[] { "A", "G", "S1", "S2", "H" }.Select(n => "[" + n + "(Clone)]:'created'")
+            Assert.Equal(new[] { "A", "G", "S1" }.Select(n => "[" + n + "(Clone)]:'created'")
                 .Concat(new[] { "A", "G", "S1" }.Select(n => "[" + n + "(Clone)]:'on'")), Messages);
 
             S2.GetComponent<NDBObject>().ActivateThisState();
-            Assert.Equal(new[] { "[S1(Clone)]:'off'", "[S2(Clone)]:'on'" }, Messages.Skip(8));
+            Assert.Equal(new[] { "[S1(Clone)]:'off'", "[S2(Clone)]:'on'" }, Messages.Skip(6));
             Assert.False(S1.activeSelf);
             Assert.True(S2.activeSelf);
         }

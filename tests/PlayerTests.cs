@@ -137,6 +137,45 @@ namespace NDBook.Tests
         }
 
         [Fact]
+        public void PagesComeBackWithTheirOwnStatesAndStartAfterATurn()
+        {
+            SampleBook.Setup(m_folder);
+            NDBObjectInstanceDesc lamp = Child("Lamp", Vector3.zero), off = State("LampOff"), clock = Child("Clock", Vector3.zero);
+            NDBObjectInstanceDesc shadow = Child("Shadow", Vector3.zero), kite = Child("Kite", Vector3.zero, typeof(NDBSimpleMotion));
+            lamp.prefab.GetComponent<NDBObject>().Children = new List<NDBObjectInstanceDesc> { off, State("LampOn") };
+            lamp.prefab.GetComponent<NDBObject>().DefaultState = new NDBRuntimeId { Id = off.RuntimeId };
+            clock.prefab.GetComponent<NDBObject>().Children = new List<NDBObjectInstanceDesc> { State("Tick"), State("Tock") };
+            shadow.isVisible = false;
+            kite.prefab.GetComponent<NDBSimpleMotion>().TargetLocalPosition = new Vector3(100f, 0f, 0f);
+            kite.prefab.GetComponent<NDBSimpleMotion>().MotionCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+            UnityHost.RegisterBundle(SampleBook.StreamingAssets + "/Page-2", () =>
+            {
+                Object[] assets = SampleBook.Page(1);
+                ((GameObject)assets[0]).GetComponent<NDBObject>().Children = new List<NDBObjectInstanceDesc> { lamp, clock, shadow, kite };
+                return assets;
+            });
+            UnityHost.LoadScene(SampleBook.StartScene);
+            Assert.True(UnityHost.StepUntil(() => Page != null && Page.PageInstance != null, 100));
+            PUBLIC.SwitchToNextPage();
+            Assert.True(Turned(1));
+            GameObject root = Page.PageRoot;
+            string Shown() => string.Join(" ", new[] { "LampOff", "LampOn", "Shadow", "Tick", "Tock" }
+                .Where(n => Child(root, n + "(Clone)").activeInHierarchy));
+            Assert.Equal("LampOff", Shown());
+            Transform kiteShown = Child(root, "Kite(Clone)").transform;
+            float start = kiteShown.position.x;
+            UnityHost.Step(10);
+            Assert.InRange(kiteShown.position.x - start, 15f, 25f);
+
+            UnityHost.PressKey(KeyCode.Menu);
+            Assert.True(UnityHost.StepUntil(() => Events.Self.SendR<bool>("NDBook.Game.IndexIsActive"), 100));
+            Assert.False(root.activeInHierarchy);
+            TapOn(Find<DefaultBookIndex>().ButtonBackToBook);
+            Assert.True(UnityHost.StepUntil(() => Find<DefaultBookIndex>() == null, 100));
+            Assert.Equal("LampOff", Shown());
+        }
+
+        [Fact]
         public void SwipeTurnsOnlyFromTheEdgeBandWhenEnabled()
         {
             StartBook();

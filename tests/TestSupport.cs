@@ -1,6 +1,8 @@
 // Test support: tests share the one engine world of the Unity stand-in, so they run one at a time,
 // each from a reset engine with the project's static singletons cleared.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -52,6 +54,18 @@ namespace NDBook.Tests
             });
             UnityHost.LoadScene("page");
         }
+
+        /// <summary>A child description whose prefab is an NDBObject with the components.</summary>
+        protected static NDBObjectInstanceDesc Child(string p_name, Vector3 p_position, params Type[] p_components)
+        {
+            return new NDBObjectInstanceDesc
+            {
+                prefab = UnityHost.NewAsset(p_name, new[] { typeof(NDBObject) }.Concat(p_components).ToArray()),
+                RuntimeId = Guid.NewGuid(), transformData = new TransformState { position = p_position }, actions = new List<NDBActionDesc>()
+            };
+        }
+
+        protected static NDBObjectInstanceDesc State(string p_name) { NDBObjectInstanceDesc d = Child(p_name, Vector3.zero); d.isState = true; return d; }
 
         protected static bool Logged(string p_text)
         {

@@ -120,8 +120,8 @@ public class NDBook : MonoBehaviour
         SetPageLayer(m_active_page, NDBRTTService.Layer_Invisible);
 
         // disable all pages
-        m_active_page.PageRoot.SetActiveRecursively(false);
-        p_new_page.PageRoot.SetActiveRecursively(false);
+        m_active_page.PageRoot.SetActive(false);
+        p_new_page.PageRoot.SetActive(false);
 
         // place changer view into camera view 
         Camera cam = Camera.main;
@@ -180,6 +180,7 @@ public class NDBook : MonoBehaviour
                             // initialize new page
                             m_active_page = p_new_page;
                             SetPageLayer(m_active_page, NDBRTTService.Layer_Visible);
+                            m_active_page.PageRoot.SetActive(true);
 
                             // send notification after page succesfully initialize and activated
                             NotifyStarted(m_active_page);
@@ -195,7 +196,7 @@ public class NDBook : MonoBehaviour
 
                     // Both pages were deactivated earlier; whichever page is now active is turned
                     // back on.
-                    m_active_page.PageRoot.SetActiveRecursively(true);
+                    m_active_page.PageRoot.SetActive(true);
                 });
         }
         else
@@ -326,7 +327,7 @@ public class NDBook : MonoBehaviour
         while (!done);
 
         // The page is hidden only after the index fully covers the view.
-        m_active_page.PageRoot.SetActiveRecursively(false);
+        m_active_page.PageRoot.SetActive(false);
         m_can_switch_index = true;
 
         m_index_is_active = true; 
@@ -338,7 +339,7 @@ public class NDBook : MonoBehaviour
         m_index_is_active = false;
 
         // The page is re-enabled before the slide, so it is visible while the index moves away.
-        m_active_page.PageRoot.SetActiveRecursively(true);
+        m_active_page.PageRoot.SetActive(true);
 
         yield return new WaitForEndOfFrame();
 

@@ -98,7 +98,7 @@ public static class SampleBook
         return root;
     }
 
-    static UnityEngine.Object[] Page(int p_index)
+    public static UnityEngine.Object[] Page(int p_index)
     {
         string name = Pages[p_index];
         GameObject controls = Asset(name + "-Controls", null, Vector3.zero, typeof(DefaultPageController));

@@ -125,7 +125,7 @@ namespace UnityEngine
 
         public void SendMessage(string p_method, object p_value, SendMessageOptions p_options)
         {
-            if (!Engine.SendMessage(this, p_method, p_value) && p_options == SendMessageOptions.RequireReceiver)
+            if (!(activeInHierarchy && Engine.SendMessage(this, p_method, p_value)) && p_options == SendMessageOptions.RequireReceiver)
             {
                 Debug.LogError(string.Format("SendMessage {0} has no receiver!", p_method));
             }
