@@ -172,6 +172,8 @@ namespace NDBook.Tests
             Assert.Contains(GuiLog.Drawn, d => d.Kind == "DrawTexture" && d.Color == box.HighlightColor);
             UnityHost.Step(20);                            // half a second over it
             Assert.Equal(1, box.SelectedIndex);
+            UnityHost.Step();                              // a selected item is not highlighted
+            Assert.DoesNotContain(GuiLog.Drawn, d => d.Kind == "DrawTexture" && d.Color == box.HighlightColor);
             GuiHost.Click(110, 145);                          // c
             Assert.Equal(new[] { "a", "c" }, picked);
             Assert.Equal(2, box.SelectedIndex);
@@ -294,12 +296,14 @@ namespace NDBook.Tests
                 WWWRequest post = new WWWRequest(www.MakeUrl("save", WWWManager.ServerType.RemoteServer));
                 post.AddParameter("page", 3);
                 post.AddBinaryData("shot", new byte[] { 1, 2, 3 });
+                WWWRequest refused = new WWWRequest(WWWManager.Url("find")) { ParametersMethod = WWWRequest.ParametersMethodType.Get };
+                refused.AddBinaryData("shot", new byte[] { 1 });
                 string text = null;
                 bool done = false;
                 get.OnDone += p_www => text = WWWResult.AsUTF8Text(p_www);
                 server.Gate.Reset();
                 www.Run(get);
-                www.NotifyMany(new[] { get, post, null }, () => done = text != null);
+                www.NotifyMany(new[] { get, post, refused, null }, () => done = text != null);
                 UnityHost.Step();
                 Assert.Equal(new Vector2(984, 728), GuiLog.Drawn.Single(d => d.Kind == "DrawTexture").ScreenRect.center);
                 server.Gate.Set();
@@ -307,6 +311,7 @@ namespace NDBook.Tests
                 UnityHost.Step();
                 Assert.Empty(GuiLog.Drawn);
                 Assert.Equal("reply to /game/find", text);
+                Assert.True(Logged("but method is not POST!"));
                 Assert.Contains("GET /game/find?q=a%20b%2Bc&n=2 ", server.Seen);
                 string sent = server.Seen.Single(s => s.StartsWith("POST /game/save "));
                 Assert.Contains("name=\"page\"\r\n\r\n3\r\n", sent);

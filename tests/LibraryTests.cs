@@ -155,8 +155,11 @@ namespace NDBook.Tests
                 desc["mark"] = new Mark { Kind = 3, Count = 500 };
                 desc["after"] = "end";
 
-                NDBActionDesc copy = Reload(desc);
+                NDBActionDesc fresh = Reload(desc);
+                fresh["p5"] = 13;
+                NDBActionDesc copy = Reload(fresh);
                 Assert.NotSame(desc, copy);
+                values[5] = 13;
                 for (int i = 0; i < values.Length; i++) Assert.Equal(values[i], copy["p" + i]);
                 Assert.True(copy.ContainsParameter("p7"));
                 Assert.False(copy.ContainsParameter("missing"));

@@ -279,8 +279,8 @@ public class GuiItemsBox
                 else
                 {
                     selectTime = 0.5f;  // Stay half second above item to select it.
+                    highlightedIndex = index;
                 }
-                highlightedIndex = index;
             }
         }
 

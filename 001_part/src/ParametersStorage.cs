@@ -44,9 +44,9 @@ public class ParametersStorage {
             return m_parameters.TryGetValue(p_param_name, out result) ? result : null;
         }
         set {
-            // если не создано превью - создаём
+            // если не создано превью - восстанавливаем его из двоичных данных
             if (m_parameters == null) {
-                m_parameters = new Dictionary<string, object>();
+                Restore();
             }
             // устанавливаем параметр
             m_parameters[p_param_name] = value;

@@ -125,7 +125,8 @@ sealed class WWWManager : MonoBehaviour
             var ent = EntryOfRequest(req);
             if (ent == null)
                 ent = RequestInternal(req);
-            pack.entries.Add(ent);
+            if (ent != null)
+                pack.entries.Add(ent);
         }
 
         requestsPacks.Add(pack);
