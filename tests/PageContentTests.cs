@@ -288,7 +288,8 @@ namespace NDBook.Tests
                 string plain = "Once upon a time there was a little book that turned its own pages.";
                 Assert.Equal(plain, text.Text);
                 text.Color = Color.blue;
-                Vector3 on_text = text.GetComponent<BoxCollider>().bounds.center;
+                Bounds shown = text.GetComponent<Renderer>().bounds;
+                Vector3 on_text = new Vector3(shown.max.x - 5f, shown.center.y, shown.center.z);   // the text's right end
 
                 TapOn(on_text);
                 Assert.Equal("[#FF0000FF]Once upon a time [#0000FFFF]there was a little book that turned its own pages.", text.Text);

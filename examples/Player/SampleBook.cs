@@ -116,7 +116,7 @@ public static class SampleBook
         page.PageText = new TextAsset(PageText) { name = name + "-Text" };
         page.AmbientSound = UnityHost.NewAudioClip(name + "-Ambient", 6f);
         page.AnnouncerSound = UnityHost.NewAudioClip(name + "-Narration", 4f);
-        Asset("Text", root, new Vector3(-300f, 200f, -1f), typeof(NDBPageText));
+        Asset("Text", root, new Vector3(0f, 200f, -1f), typeof(NDBPageText));
         return new UnityEngine.Object[] { root, controls };
     }
 

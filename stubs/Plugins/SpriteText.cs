@@ -1,5 +1,5 @@
 // Replacement of the GUI/sprite plug-in's SpriteText, written from its callers: it keeps its text and
-// colour, and its mesh (so its renderer's bounds) follows the text, anchored at its top left. Colour
+// colour, and its mesh (so its renderer's bounds) follows the text, anchored at its upper centre. Colour
 // tags of the form [#RRGGBBAA] are markup and take no room.
 using System.Text.RegularExpressions;
 using UnityEngine;
@@ -37,7 +37,7 @@ public class SpriteText : MonoBehaviour
         float h = m_text.Length == 0 ? 0f : lines.Length * characterSize;
 
         Mesh mesh = new Mesh();
-        mesh.vertices = new Vector3[] { Vector3.zero, new Vector3(w, 0f, 0f), new Vector3(0f, -h, 0f), new Vector3(w, -h, 0f) };
+        mesh.vertices = new Vector3[] { new Vector3(-w / 2f, 0f, 0f), new Vector3(w / 2f, 0f, 0f), new Vector3(-w / 2f, -h, 0f), new Vector3(w / 2f, -h, 0f) };
         mesh.triangles = new int[] { 0, 1, 2, 2, 1, 3 };
         GetComponent<MeshFilter>().sharedMesh = mesh;
     }
