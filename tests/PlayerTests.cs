@@ -266,6 +266,14 @@ namespace NDBook.Tests
             Assert.Equal(new[] { "started Page-1-Narration", "stopped", "started Page-1-Narration", "stopped" }, events);
             Assert.Equal(new[] { "NDDICTOR-STARTED", "NDDICTOR-STOPED", "NDDICTOR-STARTED", "NDDICTOR-FINISHED" },
                 recorder.Messages.Where(m => m.StartsWith("NDDICTOR")));
+
+            Events.Self.Send("NDBook.Sound.Play", new PlaySoundDesc { Channel = SoundChannelType.Announcer, Clip = UnityHost.NewAudioClip("twice", 1f), Repeats = 2 });
+            UnityHost.Step(90);
+            Assert.True(PUBLIC.DictorIsPlayed);
+            UnityHost.Step(20);
+            Assert.False(PUBLIC.DictorIsPlayed);
+            Assert.Equal(new[] { "started twice", "stopped" }, events.Skip(4));
+            Assert.Equal("NDDICTOR-FINISHED", recorder.Messages.Last());
         }
 
         [Fact]

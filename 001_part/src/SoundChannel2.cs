@@ -175,8 +175,8 @@ public class SoundChannel2
             }
             else
             {
-                // A single play is queued so its callback fires when it finishes; looping and
-                // repeated plays never invoke the callback.
+                // A single play is queued so its callback fires when it finishes; a repeated play
+                // calls it from its loops counter, a looping play never does.
                 PendingSourceToStop(source);
             }
         } 
@@ -246,9 +246,7 @@ public class SoundChannel2
             yield return null;
         }
 
-        // Clears IsInWork directly, so the callback is not run for repeated plays.
-        p_source.IsInWork = false;
-        p_source.Source.Stop();
+        p_source.StopPlayback();
     }   
 
     private IEnumerator FadeoutVolume(SoundSource p_source, float p_time)
