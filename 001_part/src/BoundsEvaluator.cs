@@ -11,31 +11,11 @@ public static partial class BoundsEvaluator
     /// </summary>
     public static void GetBoundsScreenRect(Camera p_camera, IEnumerable<GameObject> objects, float border, Predicate<GameObject> filter, out Vector2 minPos, out Vector2 maxPos)
     {
-        Bounds bounds = new Bounds();
-        bool initBounds = true;
-
-        foreach (GameObject go in objects)
-        {
-            Bounds localBounds = GetBounds(go, filter);
-            if (localBounds == new Bounds())
-            {
-                continue;
-            }
-
-            if (initBounds)
-            {
-                initBounds = false;
-                bounds = localBounds;
-            }
-            else
-            {
-                bounds.Encapsulate(localBounds);
-            }
-        }
+        Bounds bounds = GetBounds(objects, filter);
 
         minPos = Vector2.zero;
         maxPos = Vector2.zero;
-        if (initBounds)
+        if (bounds == new Bounds())
         {
             return;
         }

@@ -75,6 +75,11 @@ public static partial class BoundsEvaluator
 
     public static Bounds GetBounds(IEnumerable<GameObject> objects)
     {
+        return GetBounds(objects, null);
+    }
+
+    public static Bounds GetBounds(IEnumerable<GameObject> objects, Predicate<GameObject> filter)
+    {
         Bounds bounds = new Bounds();
         bool initBounds = true;
 
@@ -82,7 +87,7 @@ public static partial class BoundsEvaluator
         {
             // Bounds are being calculated for every object sequentially.
 
-            Bounds localBounds = GetBounds(go);
+            Bounds localBounds = GetBounds(go, filter);
             // An object whose bounds equal default Bounds is treated as having no renderers and
             // skipped.
             if (localBounds == new Bounds())
