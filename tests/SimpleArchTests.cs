@@ -57,6 +57,32 @@ namespace NDBook.Tests
         }
 
         [Fact]
+        public void HeaderConvertsToBytesAndBack()
+        {
+            var header = new PackHeader { Version = 1, CreationTime = PackHeader.PackTime.FromDateTime(new DateTime(2024, 5, 6, 7, 8, 9)),
+                Files = new List<PackHeader.FileEntry> { new PackHeader.FileEntry { LocalName = "a.txt", ContentSize = 3 } } };
+
+            var back = PackHeader.FromBytes(PackHeader.ToBytes(header));
+
+            Assert.Equal(new DateTime(2024, 5, 6, 7, 8, 9), PackHeader.PackTime.ToDateTime(back.CreationTime));
+            Assert.Equal("a.txt", Assert.Single(back.Files).LocalName);
+            Assert.Throws<Exception>(() => PackHeader.FromBytes(new byte[1]));
+        }
+
+        [Fact]
+        public void DumpOfCutPackFailsInsteadOfPadding()
+        {
+            var binary = new byte[5000];
+            new Random(3).NextBytes(binary);
+            var archive = Path.Combine(m_root, "files.pack");
+            SimplePack.Pack(archive, new List<string> { Write("data.bin", binary) });
+            var whole = File.ReadAllBytes(archive);
+            File.WriteAllBytes(archive, whole.AsSpan(0, whole.Length - 1000).ToArray());
+
+            Assert.ThrowsAny<IOException>(() => SimplePack.FromFile(archive).DumpContent(NewDir("out")));
+        }
+
+        [Fact]
         public void MissingInputFileIsLeftOut()
         {
             var a = Write("a.txt", new byte[] { 1, 2, 3 });

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Runtime.InteropServices;
+using System.IO;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 
 namespace SimpleArch
 {
@@ -49,23 +51,16 @@ namespace SimpleArch
         {
             get
             {
-                return Marshal.SizeOf(typeof(PackHeader));
+                return ToBytes(new PackHeader()).Length;
             }
         }
         public static byte[] ToBytes(PackHeader header)
         {
-            var bytes = new byte[SizeOfStruct];
-            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-            try
+            using (var ms = new MemoryStream())
             {
-                var ptr = handle.AddrOfPinnedObject();
-                Marshal.StructureToPtr(header, ptr, true);
+                new BinaryFormatter().Serialize(ms, header);
+                return ms.ToArray();
             }
-            finally
-            {
-                handle.Free();
-            }
-            return bytes;
         }
         public static PackHeader FromBytes(byte[] bytes)
         {
@@ -74,16 +69,26 @@ namespace SimpleArch
                 throw new Exception("Can't decode PackHeader, because incorrect bytes block");
             }
             PackHeader ret;
-            var handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-            try
+            using (var ms = new MemoryStream(bytes))
             {
-                ret = (PackHeader)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(PackHeader));
-            }
-            finally
-            {
-                handle.Free();
+                ret = (PackHeader)new BinaryFormatter { Binder = new Binder() }.Deserialize(ms);
             }
             return ret;
+        }
+        // Lets a formatter read no types but the header's own, so a pack's bytes make no other objects.
+        internal sealed class Binder : SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                foreach (var type in new[] { typeof(PackHeader), typeof(PackTime), typeof(FileEntry), typeof(List<FileEntry>), typeof(FileEntry[]) })
+                {
+                    if (type.FullName == typeName)
+                    {
+                        return type;
+                    }
+                }
+                throw new SerializationException("Can't decode PackHeader, because it holds type " + typeName);
+            }
         }
         public int Version;
         public PackTime CreationTime;

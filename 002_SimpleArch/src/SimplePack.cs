@@ -18,7 +18,7 @@ namespace SimpleArch
             }
             SimplePack sp = new SimplePack();
             sp.m_path = p_filepath;
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new PackHeader.Binder() };
             using (FileStream file = File.OpenRead(p_filepath))
             {
                 using (DeflateStream ds = new DeflateStream(file, CompressionMode.Decompress))
@@ -80,7 +80,11 @@ namespace SimpleArch
         {
             var writeFile = new Action<KeyValuePair<string, byte[]>>(delegate(KeyValuePair<string, byte[]> p)
             {
-                var filePath = Path.Combine(p_root_path, p.Key);
+                var filePath = Path.GetFullPath(Path.Combine(p_root_path, p.Key));
+                if (Path.GetDirectoryName(filePath) != Path.TrimEndingDirectorySeparator(Path.GetFullPath(p_root_path)))
+                {
+                    throw new IOException("Can't unpack '" + p.Key + "', because it is not a file name");
+                }
                 if (File.Exists(filePath))
                 {
                     File.Delete(filePath);
@@ -90,7 +94,7 @@ namespace SimpleArch
                     fs.Write(p.Value, 0, p.Value.Length);
                 }
             });
-            BinaryFormatter formatter = new BinaryFormatter();
+            BinaryFormatter formatter = new BinaryFormatter { Binder = new PackHeader.Binder() };
             PackHeader header = null;
             using (FileStream fs = File.OpenRead(m_path))
             {
@@ -99,18 +103,20 @@ namespace SimpleArch
                     header = (PackHeader)formatter.Deserialize(ds);
                     foreach (var fileInf in header.Files)
                     {
-                        var ar = new byte[fileInf.ContentSize];
-                        int offset = 0;
-                        while (offset < ar.Length)
+                        var content = new MemoryStream();
+                        var ar = new byte[81920];
+                        long left = fileInf.ContentSize;
+                        while (left > 0)
                         {
-                            int read = ds.Read(ar, offset, ar.Length - offset);
+                            int read = ds.Read(ar, 0, (int)Math.Min(ar.Length, left));
                             if (read <= 0)
                             {
-                                break;
+                                throw new EndOfStreamException("Can't unpack '" + fileInf.LocalName + "', because the pack ends before its content");
                             }
-                            offset += read;
+                            content.Write(ar, 0, read);
+                            left -= read;
                         }
-                        writeFile(new KeyValuePair<string, byte[]>(fileInf.LocalName, ar));
+                        writeFile(new KeyValuePair<string, byte[]>(fileInf.LocalName, content.ToArray()));
                     }
                 }
             }
