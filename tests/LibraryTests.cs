@@ -2,6 +2,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using UnityEngine;
 using Xunit;
@@ -106,6 +107,15 @@ namespace NDBook.Tests
         }
 
         [Fact]
+        public void SubscribingInASendAnswersFromTheNextSend()
+        {
+            Events.Self.Subscribe("Tick", () => { if (Calls.Count == 0) Events.Self.Subscribe("Tick", () => Calls.Add("late")); Calls.Add("a"); });
+            Events.Self.Send("Tick");
+            Events.Self.Send("Tick");
+            Assert.Equal(new[] { "a", "a", "late" }, Calls);
+        }
+
+        [Fact]
         public void OnlyDontUnloadSubscriptionsOutliveTheHubsUnload()
         {
             Events.Self.InitializeSubscriber(new RootByClass());
@@ -193,10 +203,20 @@ namespace NDBook.Tests
         public void ValuesGoToTextAndBack()
         {
             object[] values = { 5, 1.5f, true, "at 10:30", new Vector2(1.5f, 2), new Vector3(1, 2, 3), new Vector4(1, 2, 3, 4),
-                new Color(0.5f, 0.25f, 1, 1), Guid.NewGuid(), null };
-            foreach (object value in values)
+                new Color(0.5f, 0.25f, 1, 1), Guid.NewGuid(), SoundChannelType.Announcer, null };
+            // A machine whose culture writes a decimal comma.
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
             {
-                Assert.Equal(value, ValueToStringEncoder.DecodeValue(ValueToStringEncoder.EncodeValue(value)));
+                foreach (object value in values)
+                {
+                    Assert.Equal(value, ValueToStringEncoder.DecodeValue(ValueToStringEncoder.EncodeValue(value)));
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
             }
             Assert.Equal("System.Int32:5", ValueToStringEncoder.EncodeValue(5));
             Assert.Equal("NULL", ValueToStringEncoder.EncodeValue(null));

@@ -299,7 +299,7 @@ sealed class Events : MonoBehaviourWrappedSingleton<Events> {
             param.Sender = null;
             param.Value = parameter;
             param.ResultHandler = handler;
-            foreach (var subscriber in subscribers) {
+            foreach (var subscriber in subscribers.ToArray()) {
                 // Removed entries are skipped because deletion is deferred until Update.
                 if (!subscriber.Removed && subscriber.Handler.IsAsync && subscriber.Handler.CanCall<R, P>()) {
                     subscriber.Handler.Caller.DynamicInvoke(new object[] { param });
@@ -335,7 +335,8 @@ sealed class Events : MonoBehaviourWrappedSingleton<Events> {
     // обработка обработчиков с результатом VoidType
     private void ProcessHandlersWithVoidReturn<P>(string eventName, List<SubscriberEntry> subscribers, ref P parameter, SendEventOptions sendOptions) {
         int tryCall = 0;
-        foreach (var subscriber in subscribers) {
+        // A copy is walked, so a handler may subscribe during the send; it is called from the next send.
+        foreach (var subscriber in subscribers.ToArray()) {
             if (!subscriber.Removed && !subscriber.Handler.IsAsync && subscriber.Handler.CanCall<VoidType, P>()) {
                 // Any exception from a handler comes out wrapped by DynamicInvoke, and the
                 // remaining handlers are not called.
@@ -352,7 +353,7 @@ sealed class Events : MonoBehaviourWrappedSingleton<Events> {
     private R ProcessHandlers<R, P>(string eventName, List<SubscriberEntry> subscribers, ref P parameter, SendEventOptions sendOptions) {
         bool handled = false;
         R result = default(R);
-        foreach (var subscriber in subscribers) {
+        foreach (var subscriber in subscribers.ToArray()) {
             if (!subscriber.Removed && !subscriber.Handler.IsAsync && subscriber.Handler.CanCall<R, P>()) {
                 // Only the highest-priority matching handler supplies the result. A second match
                 // is logged and stops the loop without being called.
@@ -431,8 +432,11 @@ sealed class Events : MonoBehaviourWrappedSingleton<Events> {
             // получаем параметры
             var paramArr = method.GetParameters();
 
-            // At most one parameter is allowed; a method with two throws, and any methods not yet
-            // subscribed are left unsubscribed.
+            // At most one parameter is allowed; a method with two throws, after the methods already
+            // subscribed for this object are unsubscribed again.
+            if (paramArr.Length >= 2 && list != null) {
+                (list as IEventSubscriber).Unsubscribe();
+            }
             Inv.Ensure(paramArr.Length < 2, "There is to many ({0}) method's [{1}] parameters for Event [{2}]", paramArr.Length, method.Name, eventName);
             
             // получаем тип параметров - VoidType если нету

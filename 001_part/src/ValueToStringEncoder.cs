@@ -17,7 +17,7 @@ public static class ValueToStringEncoder
     }
 
     /// <summary>
-    /// A fixed culture for scalar parsing. The vector and colour encoders use the current culture,
+    /// A fixed culture for scalar encoding and parsing. The vector and colour encoders use the current culture,
     /// through string.Format and float.Parse.
     /// </summary>
     public static readonly CultureInfo DefaultCulture = new CultureInfo("en-US");
@@ -126,7 +126,8 @@ public static class ValueToStringEncoder
         }
         else
         {
-            str_value = p_value.ToString();
+            // Written with the culture that TryParseScalar reads back with.
+            str_value = Convert.ToString(p_value, DefaultCulture.NumberFormat);
         }
 
         // Example: an int 5 gives "System.Int32:5". Only the type's full name is written, so
@@ -186,8 +187,8 @@ public static class ValueToStringEncoder
     }
 
     /// <summary>
-    /// Tries Parse(string, IFormatProvider) with the fixed culture first, then falls back to
-    /// Parse(string). Any failure returns false.
+    /// Parses an enum by name; other types try Parse(string, IFormatProvider) with the fixed culture
+    /// first, then fall back to Parse(string). Any failure returns false.
     /// </summary>
     public static bool TryParseScalar(string p_str, Type p_type, out object p_scalar)
     {
@@ -197,6 +198,12 @@ public static class ValueToStringEncoder
         {
             Type scalar_type = p_type;
             MethodInfo parse_method = null;
+            if (scalar_type.IsEnum)
+            {
+                // Enum types have no Parse of their own.
+                p_scalar = Enum.Parse(scalar_type, p_str);
+                return true;
+            }
             try
             {
                 parse_method = scalar_type.GetMethod("Parse", new[] { typeof (string), typeof (System.IFormatProvider) });
