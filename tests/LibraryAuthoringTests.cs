@@ -11,6 +11,14 @@ using Object = UnityEngine.Object;
 
 namespace NDBook.Tests
 {
+    /// <summary>An action whose event is not public; its attached actions still reach it.</summary>
+    class QuietAction : INDBAction
+    {
+        readonly ActionsContainer m_on_done = new ActionsContainer();
+        ActionsContainer OnDone { get { return m_on_done; } }
+        public void Do(NDBObject p_obj) { OnDone.Raise(p_obj); }
+    }
+
     public class AuthoringTests : EngineTest
     {
         static NDBActionDesc Desc(string p_type, string p_event, string p_message)
@@ -36,9 +44,12 @@ namespace NDBook.Tests
             clip.AddEvent(new AnimationEvent { functionName = "ANIMATION_EVENT", time = 0.5f });
             GameObject prefab = UnityHost.NewAsset("frog", typeof(NDBObject), typeof(Animation), typeof(NDBAnimationEvents));
             prefab.animation.clip = clip;
+            AnimationClip wave = new AnimationClip { name = "wave", length = 0.3f };
+            wave.AddEvent(new AnimationEvent { functionName = "ANIMATION_EVENT", stringParameter = "wave", time = 0.1f });
+            prefab.animation.AddClip(wave, "wave");
 
             INDBEventsProvider frog = prefab.GetComponent<NDBObject>();
-            Assert.Equal("A:jump A:land OnActivated OnCreated OnDeactivated",
+            Assert.Equal("A:jump A:land A:wave OnActivated OnCreated OnDeactivated",
                 string.Join(" ", frog.ExposedEvents.Select(e => e.EventName).OrderBy(n => n, StringComparer.Ordinal)));
             NDBActionDesc jump = Desc("Action_ToLog", "jump", "hop!"), created = Desc("Action_ToLog", "OnCreated", "born");
             frog.AddAction(jump);
@@ -84,6 +95,15 @@ namespace NDBook.Tests
             Assert.Empty(copy.AttachedActions);
             copy.RemoveAction(tick);
             Assert.True(Logged("Try remove action that not exist within container"));
+        }
+
+        [Fact]
+        public void AttachedActionReachesANonPublicEventOfItsAction()
+        {
+            NDBActionDesc quiet = new NDBActionDesc { ActionType = typeof(QuietAction).AssemblyQualifiedName };
+            ((INDBEventsProvider)quiet).AddAction(Desc("Action_ToLog", "OnDone", "done"));
+            quiet.CreateActionInstance_Raw().Do(new GameObject("quiet", typeof(NDBObject)).GetComponent<NDBObject>());
+            Assert.True(Logged("[quiet]:'done'"));
         }
 
         [Fact]

@@ -137,10 +137,21 @@ public class NDBAnimationEvents : MonoBehaviour, INDBEventsProvider
         // Scans every Animation under the root, not only the animations on this object.
         GameObject root = transform.root.gameObject;
 
-        List<AnimationEvent> allExiststingEvents = new List<AnimationEvent>();
+        // The default clip of each Animation and every clip added to it; a clip met twice adds
+        // nothing new below.
+        List<AnimationClip> allClips = new List<AnimationClip>();
         foreach (Animation anim in root.GetComponentsInChildren<Animation>())
         {
-            var clip = anim.clip;
+            allClips.Add(anim.clip);
+            foreach (AnimationState state in anim)
+            {
+                allClips.Add(state.clip);
+            }
+        }
+
+        List<AnimationEvent> allExiststingEvents = new List<AnimationEvent>();
+        foreach (AnimationClip clip in allClips)
+        {
             if (clip == null)
             {
                 continue;

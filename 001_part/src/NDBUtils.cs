@@ -25,7 +25,7 @@ internal static class NDBUtils
             INDBAction action_instance = p_action_desc.CreateActionInstance();
             if (action_instance != null)
             {
-                var evt_container = pi.GetGetMethod().Invoke(p_object, null) as ActionsContainer;
+                var evt_container = pi.GetGetMethod(true).Invoke(p_object, null) as ActionsContainer;
                 evt_container.AddAction(action_instance);
             }
         }

@@ -89,7 +89,14 @@ namespace UnityEngine
         public void AddEvent(AnimationEvent p_event) { m_events.Add(p_event); }
     }
 
-    public sealed class Animation : Behaviour
+    /// <summary>A clip added to an Animation, as a foreach over the Animation hands it out.</summary>
+    public sealed class AnimationState
+    {
+        public AnimationClip clip { get; internal set; }
+        public string name { get; internal set; }
+    }
+
+    public sealed class Animation : Behaviour, System.Collections.IEnumerable
     {
         public AnimationClip clip;
         public bool playAutomatically = true;
@@ -115,6 +122,12 @@ namespace UnityEngine
         {
             int index = m_names.IndexOf(p_name);
             return index >= 0 ? m_clips[index] : null;
+        }
+
+        /// <summary>The states of the added clips; the default clip counts only when it was added too.</summary>
+        public System.Collections.IEnumerator GetEnumerator()
+        {
+            for (int i = 0; i < m_clips.Count; i++) yield return new AnimationState { clip = m_clips[i], name = m_names[i] };
         }
 
         public bool Play() { return Start(clip, "default clip"); }
