@@ -92,8 +92,9 @@ public class NDBActionDesc : ParametersStorage, IGraphObject, INDBEventsProvider
 
     T GetParam<T>(string p_param_name, Func<T> p_default_value)
     {
-        // Missing values are written back on first read, so reading a getter changes the storage.
-        if (!this.ContainsParameter(p_param_name))
+        // Missing or cleared values are written back on first read, so reading a getter changes the
+        // storage.
+        if (this[p_param_name] == null)
             this[p_param_name] = p_default_value();
 
         return (T)this[p_param_name];
@@ -126,7 +127,12 @@ public class NDBActionDesc : ParametersStorage, IGraphObject, INDBEventsProvider
     public string ActionType
     {
         get { return GetParam("#m_action_type", () => { return string.Empty; }); }
-        set { this["#m_action_type"] = value; }
+        set
+        {
+            // The events cached for another action type are built again on the next read.
+            if (this.ContainsParameter("#m_exposed_events") && value != ActionType) this["#m_exposed_events"] = null;
+            this["#m_action_type"] = value;
+        }
     }
 
     public string EventType

@@ -145,7 +145,7 @@ public class NDBObjectInstanceDesc : IGraphObject, INDBEventsProvider
             eventsDesc.RemoveAll(
                 e => 
                     {
-                        return exposedEvents.Find(reflectedDesc => reflectedDesc.type == e.type) == null; 
+                        return exposedEvents.Find(reflectedDesc => reflectedDesc.name == e.name) == null; 
                     });
 
             return result;
