@@ -122,6 +122,7 @@ public class GuiItemsBox
         items.Clear();
         selectedIndices.Clear();
         doubleClickTime = 0;
+        clicksCount = 0;
         selectTime = 0;
     }
 
@@ -255,6 +256,7 @@ public class GuiItemsBox
         if (!placement.Contains(mousePos) || items.Count == 0)
         {
             doubleClickTime = 0;
+            clicksCount = 0;
             selectTime = 0;
             return;
         }
@@ -291,6 +293,11 @@ public class GuiItemsBox
             if (PickByDoubleClick)
             {
                 if(itemIndex != -1){
+                    // A click on another item than the selected one starts a new double click.
+                    if (!IsSelected(itemIndex))
+                    {
+                        clicksCount = 0;
+                    }
                     ++clicksCount;
                     if (clicksCount == 2)
                     {
@@ -323,6 +330,7 @@ public class GuiItemsBox
                 if(itemIndex != -1)
                 {
                     SelectItem(itemIndex);
+                    highlightedIndex = -1; // No highlight selected items.
                     RaiseItemPicked(itemIndex);
                 }
             }
