@@ -37,9 +37,9 @@ public class GuiItemsBoxListLayout : IItemsBoxElementsLayout
             }
         }
 
-        // Assumes at least one item with width above zero; with no items the division gives
-        // infinity and nothing is placed. Example: width 400 and widest item 90 give 4 per row.
-        int itemsPerRow = (int)(placement.width / itemsMaxWidth);
+        // Each cell takes the widest item and one offset, so the last column ends at the latest
+        // on the placement's right edge. Example: width 400 and widest item 90 give 4 per row.
+        int itemsPerRow = (int)(placement.width / (itemsMaxWidth + itemsOffset));
         // Items wider than the placement still get one per row.
         if(itemsPerRow == 0){
             itemsPerRow = 1;
