@@ -82,9 +82,9 @@ public abstract class GuiScreen : MonoBehaviour
     /// <param name="p_p">Point to transform.</param>
     public Vector3 ScreenPoint(Vector3 p_p)
     {
-        // Applies the inverse matrix directly, without the y flip done in DisplayPoint, so the
-        // input must already be in GUI orientation.
-        var m = GuiScaling.EvalGUIScreenMatrix(this).inverse;
+        // Applies the GUI matrix directly, without the y flip done in DisplayPoint, so the input
+        // must already be in GUI orientation, and so is the result.
+        var m = GuiScaling.EvalGUIScreenMatrix(this);
         return m.MultiplyPoint(p_p);
     }
 
