@@ -85,7 +85,7 @@ public class WWWManagerGui : MonoBehaviour
 			// seconds.
 			if (this.cdRot > 360)
 			{
-				this.cdRot = 360 - this.cdRot;
+				this.cdRot -= 360;
 			}
 		}
 	}
