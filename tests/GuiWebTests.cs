@@ -149,6 +149,14 @@ namespace NDBook.Tests
         }
 
         [Fact]
+        public void GridLayoutKeepsItsLastColumnInsideThePlacement()
+        {
+            List<IItemsBoxElement> items = Enumerable.Range(0, 4).Select(i => (IItemsBoxElement)new BoxItem { Size = new Vector2(100, 20) }).ToList();
+            List<Rect> places = new GuiItemsBoxListLayout(true).EvaluateItemsPlaces(new Rect(0, 0, 400, 100), items);
+            Assert.True(places.Max(p => p.xMax) <= 400);
+        }
+
+        [Fact]
         public void ItemsBoxSelectsByHoverOrClickAndPicksByClickOrDoubleClick()
         {
             GuiItemsBox box = ItemsBox(null);
@@ -161,6 +169,13 @@ namespace NDBook.Tests
             GuiHost.Click(110, 110);
             Assert.Empty(picked);                          // too late for a double click
             GuiHost.Click(110, 110);
+            Assert.Equal(new[] { "a" }, picked);
+            GuiHost.Click(110, 110);                          // a, then at once c: c's first click
+            GuiHost.Click(110, 145);
+            Assert.Equal(2, box.SelectedIndex);
+            UnityHost.SetMouse(50, 768 - 50, false);      // out of the box and back: a first click again
+            UnityHost.Step(20);
+            GuiHost.Click(110, 145);
             Assert.Equal(new[] { "a" }, picked);
             GuiHost.Click(250, 350);                          // an empty place clears the selection
             Assert.Equal(-1, box.SelectedIndex);
@@ -195,6 +210,8 @@ namespace NDBook.Tests
             UnityHost.SetMouse(0, 0, false);               // the display's bottom-left corner on the 800x600 canvas
             Vector2 mouse = screen.ScreenMousePosition;
             GuiHost.Near(new Rect(mouse.x, mouse.y, 0, 0), -p_x / p_w * 800, (p_height - p_y) / p_h * 600, 0, 0);
+            Vector3 corner = screen.ScreenPoint(new Vector3(800, 600, 0));   // the canvas' bottom-right corner on the display
+            GuiHost.Near(new Rect(corner.x, corner.y, 0, 0), p_x + p_w, p_y + p_h, 0, 0);
         }
 
         [Fact]
