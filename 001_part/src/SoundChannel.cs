@@ -138,6 +138,8 @@ class SoundChannel
                 // Тут что то пошло не так. 
                 Inv.Ensure(m_audio_sources.Count == 1, "Logic of audio channel is broken");
                 source = m_audio_sources[0];
+                // Ends the loops counter of the clip played before on this source.
+                ForceStop(source);
             }
             else
             {
@@ -155,7 +157,8 @@ class SoundChannel
                     next_src = m_audio_sources[1];
                 }
 
-                // Stops any fade still running on the reused source and releases its lock.
+                // Stops the reused source, ends any fade and loops counter still running on it and
+                // releases its lock.
                 ForceStop(next_src);
 
                 if (old_src.isPlaying)
@@ -203,6 +206,8 @@ class SoundChannel
     private void ForceStop(AudioSource p_source)
     {
         p_source.Stop();
+        // The fades and the loops counter started on the source before end when this count changes.
+        GetSourceState(p_source).ForceStops++;
 
         if (IsLocked(p_source))
         {
@@ -211,18 +216,19 @@ class SoundChannel
     }
 
     /// <summary>
-    /// Restarts the clip while it has loops left; ForceStop removing the lock ends it early. For 3
-    /// loops the clip plays three times.
+    /// Restarts the clip while it has loops left; ForceStop removing the lock ends it early, and a
+    /// newer play on the source keeps its own lock. For 3 loops the clip plays three times.
     /// </summary>
     private IEnumerator StartPlaybackLoopsCounter(AudioSource p_audio, int p_loops)
     {
         int counter = p_loops;
+        int force_stops = GetSourceState(p_audio).ForceStops;
 
         LockSource(p_audio);
         
         while (true)
         {
-            if (IsLocked(p_audio) == false)
+            if (IsLocked(p_audio) == false || GetSourceState(p_audio).ForceStops != force_stops)
             {
                 break;
             }
@@ -242,13 +248,19 @@ class SoundChannel
             yield return null;
         }
 
-        UnlockSource(p_audio);
+        if (GetSourceState(p_audio).ForceStops == force_stops)
+        {
+            UnlockSource(p_audio);
+        }
     }
 
     #region A Bit of Coroutine's
 
     IEnumerator CrossFadeVolume(AudioSource p_in, AudioSource p_out, float p_time)
     {
+        // A ForceStop of the outgoing source, which a newer PlayClip reuses, ends the fade.
+        int force_stops = this.GetSourceState(p_out).ForceStops;
+
         // Delay to fix dependence from start order
         yield return new WaitForEndOfFrame();
 
@@ -256,7 +268,7 @@ class SoundChannel
         float baseVolumeIn = this.GetSourceState(p_in).BaseVolume;
         float baseVolumeOut = this.GetSourceState(p_out).BaseVolume;
 
-        while ((p_out.isPlaying) && (t > 0.0f))
+        while ((p_out.isPlaying) && (t > 0.0f) && this.GetSourceState(p_out).ForceStops == force_stops)
         {
             // Linear: at half time the incoming track is at 50% of its base and the outgoing one
             // too.
@@ -267,9 +279,10 @@ class SoundChannel
             t -= Time.deltaTime;
         }
 
-        if (p_out.isPlaying)
+        // ForceStop also ends the outgoing clip's loops counter.
+        if (this.GetSourceState(p_out).ForceStops == force_stops)
         {
-            p_out.Stop();
+            ForceStop(p_out);
         }
 
         p_in.volume = baseVolumeIn * this.VolumeFactor;
@@ -277,13 +290,16 @@ class SoundChannel
 
     IEnumerator FadeoutVolume(AudioSource p_src, float p_time)
     {
+        // A ForceStop of the source, which a newer PlayClip reuses, ends the fade.
+        int force_stops = this.GetSourceState(p_src).ForceStops;
+
         // Delay to fix dependence from start order
         yield return new WaitForEndOfFrame();
 
         float t = p_time;
         float baseVolume = this.GetSourceState(p_src).BaseVolume;
 
-        while (p_src.isPlaying && (t > 0.0f))
+        while (p_src.isPlaying && (t > 0.0f) && this.GetSourceState(p_src).ForceStops == force_stops)
         {
             p_src.volume = baseVolume * (t / p_time) * this.VolumeFactor;
 
@@ -291,7 +307,10 @@ class SoundChannel
             t -= Time.deltaTime;
         }
 
-        ForceStop(p_src);
+        if (this.GetSourceState(p_src).ForceStops == force_stops)
+        {
+            ForceStop(p_src);
+        }
     }
 
     #endregion
@@ -301,6 +320,7 @@ class SoundChannel
     class SourceState 
     {
         public float BaseVolume = 0f;
+        public int ForceStops = 0;
         public Action StopedCallback = null;
     }
     private List<AudioSource> m_audio_sources = new List<AudioSource>();
