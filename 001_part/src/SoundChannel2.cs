@@ -22,6 +22,11 @@ public class SoundChannel2
         public System.Action PlaybackCallback = null;
 
         public float BaseVolume = 1f;
+
+        /// <summary>
+        /// Counts the plays handed out on the source, so a loops counter sees its source reused.
+        /// </summary>
+        public int Plays = 0;
         
         public SoundSource(AudioSource p_source)
         {
@@ -113,6 +118,7 @@ public class SoundChannel2
 
         free_source.IsInWork = true;
         free_source.PlaybackCallback = null;
+        free_source.Plays++;
 
         return free_source;
     }
@@ -221,12 +227,14 @@ public class SoundChannel2
     private IEnumerator StartPlaybackLoopsCounter(SoundSource p_source, int p_loops)
     {
         int  counter = p_loops;
+        int  play = p_source.Plays;
         AudioSource audioSrc = p_source.Source;
         audioSrc.Play();
 
         while (true)
         {
-            if (p_source.IsInWork == false)
+            // A source stopped and handed to a newer play is left to that play.
+            if (p_source.IsInWork == false || p_source.Plays != play)
             {
                 break;
             }
@@ -246,7 +254,10 @@ public class SoundChannel2
             yield return null;
         }
 
-        p_source.StopPlayback();
+        if (p_source.Plays == play)
+        {
+            p_source.StopPlayback();
+        }
     }   
 
     private IEnumerator FadeoutVolume(SoundSource p_source, float p_time)
