@@ -87,8 +87,9 @@ public static class TimedTextHighlightProcessor
             int index;
             GetBlockResult result = GetTextBlockIndex(time, out index);
 
-            // Redraws only when the highlighted passage changes.
-            if (index == m_last_index)
+            // Redraws only when the highlighted passage changes; the finish always gets its final
+            // redraw, since it shares index -1 with the time before the first passage.
+            if (index == m_last_index && result != GetBlockResult.Done)
             {
                 return true;
             }
