@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -86,7 +87,7 @@ public static class TimedTextHighlightingParser
 
         for (int i = 0; i < components.Length; ++i)
         {
-            values[i] = float.Parse( components[i] );
+            values[i] = float.Parse( components[i], CultureInfo.InvariantCulture );
         }
 
         return new Color(values[0], values[1], values[2], values[3]);
@@ -111,7 +112,7 @@ public static class TimedTextHighlightingParser
 
         if (attribs.Length == 1 && !attribs[0].Contains("="))
         {
-            if (!float.TryParse(p_text, out data.Time))
+            if (!float.TryParse(p_text, NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out data.Time))
             {
                 throw new Exception(string.Format("Bad float '{0}'", p_text));
             }
@@ -137,9 +138,9 @@ public static class TimedTextHighlightingParser
                 throw new Exception(string.Format("'t' value must be specified in '{0}'", p_text));
             }
 
-            // float.Parse uses the current culture, so the decimal separator depends on the
-            // machine.
-            data.Time = float.Parse(time);
+            // Times and colours are read with the invariant culture, so the decimal separator is a
+            // dot on every machine.
+            data.Time = float.Parse(time, CultureInfo.InvariantCulture);
 
             string color;
             if (attrib_dict.TryGetValue("c", out color))
