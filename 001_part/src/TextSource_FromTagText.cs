@@ -127,8 +127,9 @@ class TextSource_FromTagText : ITextOptions, ITextSource
                 // Да, нашли маркер.
                 if ( marker == cer_tag )
                 {
-                    // Добавляем предыдущую строку в хранилище
-                    if (m_current_line_name != string.Empty)
+                    // Добавляем предыдущую строку в хранилище; text before the first header
+                    // belongs to no text and is dropped.
+                    if (m_text_options.Count > 0)
                     {
                         // Trailing line breaks are dropped from each stored text; Add throws if
                         // two texts share a name.
