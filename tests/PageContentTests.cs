@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -333,7 +334,17 @@ namespace NDBook.Tests
         [Fact]
         public void TimingTagsSplitPassagesThatHighlightInTurn()
         {
-            List<TimedTextHighlightData> data = TimedTextHighlightingParser.Parse("Title<0.5>One <t=1;c=0 1 0>two");
+            List<TimedTextHighlightData> data;
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");   // a comma decimal separator
+                data = TimedTextHighlightingParser.Parse("Title<0.5>One <t=1;c=0 1 0>two");
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
             Assert.Equal(new[] { "One ", "two" }, data.Select(d => d.Text.Text));
             Assert.Equal(new[] { 0.5f, 1f }, data.Select(d => d.Time));
             Assert.ThrowsAny<Exception>(() => TimedTextHighlightingParser.Parse("<1>a<1>b"));
@@ -348,6 +359,9 @@ namespace NDBook.Tests
                 clock.T = next;
             }
             Assert.Equal(new[] { "True [#FFFFFFFF]One two", "True [#FF0000FF]One [#FFFFFFFF]two", "True [#FFFFFFFF]One [#00FF00FF]two", "False [#FFFFFFFF]One two" }, shown);
+            run = TimedTextHighlightProcessor.StartProcesing(go, Color.white, Color.red, new Clock { T = -1f }, data);
+            Assert.True(run.MoveNext());    // at 0, before the first passage
+            Assert.False(run.MoveNext());   // finished without a passage highlighted
 
             NDBPageText page_text = new GameObject("page text", typeof(NDBPageText)).GetComponent<NDBPageText>();
             page_text.SetText(new TextSource_FromTagText("%%text name=PageText;timing=yes\n<0>a"));

@@ -274,6 +274,14 @@ namespace NDBook.Tests
             Assert.False(PUBLIC.DictorIsPlayed);
             Assert.Equal(new[] { "started twice", "stopped" }, events.Skip(4));
             Assert.Equal("NDDICTOR-FINISHED", recorder.Messages.Last());
+
+            // A narration that replaces a repeated one on its source plays once.
+            Events.Self.Send("NDBook.Sound.Play", new PlaySoundDesc { Channel = SoundChannelType.Announcer, Clip = UnityHost.NewAudioClip("twice", 1f), Repeats = 2 });
+            UnityHost.Step(10);
+            Events.Self.Send("NDBook.Sound.Play", new PlaySoundDesc { Channel = SoundChannelType.Announcer, Clip = UnityHost.NewAudioClip("once", 1f) });
+            UnityHost.Step(55);
+            Assert.False(PUBLIC.DictorIsPlayed);
+            Assert.Equal(new[] { "started twice", "stopped", "started once", "stopped" }, events.Skip(6));
         }
 
         [Fact]
@@ -297,6 +305,31 @@ namespace NDBook.Tests
             Assert.Equal(new[] { "blip", "Page-2-Ambient" }, Playing().Select(s => s.clip.name).OrderBy(n => n));
             UnityHost.Step(20);
             Assert.Equal("Page-2-Ambient", Playing().Single().clip.name);
+        }
+
+        [Fact]
+        public void AmbientTrackStartedDuringAFadeIsNotFadedOut()
+        {
+            new GameObject("Sound", typeof(NDBSoundSystem));
+            AudioSource[] Playing() { return Find<NDBSoundSystem>().GetComponents<AudioSource>().Where(s => s.isPlaying).ToArray(); }
+            void Ambient(string p_name, float p_length, int p_repeats, int p_frames)
+            {
+                AudioClip clip = p_name == null ? null : UnityHost.NewAudioClip(p_name, p_length);
+                Events.Self.Send("NDBook.Sound.Play", new PlaySoundDesc { Channel = SoundChannelType.Ambient, Clip = clip, Repeats = p_repeats });
+                UnityHost.Step(p_frames);
+            }
+
+            Ambient("a", 10f, 1, 5);
+            Ambient("b", 10f, 1, 5);
+            Ambient("c", 10f, 1, 150);      // on a's source while a fades out
+            Assert.Equal("c", Playing().Single().clip.name);
+            Ambient(null, 0f, 1, 5);
+            Ambient("d", 10f, 1, 5);
+            Ambient("e", 10f, 1, 150);      // on c's source while c fades out after the stop
+            Assert.Equal("e", Playing().Single().clip.name);
+            Ambient("f", 1f, 5, 5);
+            Ambient("g", 10f, 1, 150);      // f's loops end with its cross-fade
+            Assert.Equal("g", Playing().Single().clip.name);
         }
 
         [Fact]
