@@ -35,9 +35,16 @@ public class NDBTouchable : MonoBehaviour
             bounds.extents = extents;
         }
         BoxCollider boxCollider = gameObject.AddComponent<BoxCollider>();
-        boxCollider.extents = bounds.extents;
-        // The center is made relative to the position; this ignores rotation and scale.
-        boxCollider.center = bounds.center - transform.position;
+        // The world bounds are taken into the object's own space, where the collider's values
+        // are, as the box that holds them there; this follows rotation and scale.
+        Matrix4x4 to_local = transform.worldToLocalMatrix;
+        Vector3 local_extents = Vector3.zero;
+        for (int i = 0; i < 3; ++i)
+        {
+            local_extents[i] = Mathf.Abs(to_local[i, 0]) * bounds.extents.x + Mathf.Abs(to_local[i, 1]) * bounds.extents.y + Mathf.Abs(to_local[i, 2]) * bounds.extents.z;
+        }
+        boxCollider.extents = local_extents;
+        boxCollider.center = to_local.MultiplyPoint(bounds.center);
     }
 
     public void RaiseTouched()
