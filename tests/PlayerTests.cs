@@ -360,20 +360,32 @@ namespace NDBook.Tests
             int batches = 0;
             AssetBundleLoader[] Loaders(params string[] p_paths) { return p_paths.Select(p => new AssetBundleLoader(p, got.Add)).ToArray(); }
 
+            manager.RunLoader(Loaders("sample-osx.bundle")[0]);
             manager.RunLoaders(Loaders("sample-osx.bundle", "SAMPLE-osx.bundle"), () => batches++);
             manager.RunLoaders(Loaders("sample-osx.bundle"), () => batches++);
+            manager.RunLoader(Loaders("Sample-osx.bundle")[0]);
             Assert.Single(Find<WWWManager>().GetActiveWWW());
             Assert.Empty(got);
             UnityHost.Step(3);
-            Assert.Equal(3, got.Count);
+            Assert.Equal(5, got.Count);
             Assert.Single(got.Distinct());
             Assert.Equal(2, batches);
 
             manager.RunLoaders(Loaders("sample-osx.bundle"), null);
-            Assert.Equal(4, got.Count);
-            Assert.Same(got[0], got[3]);
+            Assert.Equal(6, got.Count);
+            Assert.Same(got[0], got[5]);
             UnityHost.Step(3);
             Assert.Equal(2, batches);
+
+            // A missing bundle goes to the error handlers of its loader and the one joined to it; the batch ends.
+            List<string> errors = new List<string>();
+            AssetBundleLoader[] missing = Loaders("none.bundle", "NONE.bundle");
+            foreach (AssetBundleLoader l in missing) l.OnWWWError += errors.Add;
+            manager.RunLoaders(missing, () => batches++);
+            UnityHost.Step(3);
+            Assert.Equal(2, errors.Count);
+            Assert.StartsWith("Couldn't open file", errors[0]);
+            Assert.Equal(3, batches);
         }
     }
 }

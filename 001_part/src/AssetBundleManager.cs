@@ -12,6 +12,7 @@ internal class AssetBundleLoader
     private string bundlePath;
     private System.Action<AssetBundle> loadedHandler;
     private AssetBundle assetBundle;
+    private bool isFailed;
 
     public AssetBundleLoader(string path, System.Action<AssetBundle> handler)
     {
@@ -53,6 +54,7 @@ internal class AssetBundleLoader
     /// </summary>
     public bool RaiseWWWError(string p_text)
     {
+        isFailed = true;
         bool has_error_handler = OnWWWError != null;
         if (has_error_handler)
         {
@@ -70,13 +72,21 @@ internal class AssetBundleLoader
     {
         get { return Bundle != null; }
     }
+
+    /// <summary>
+    /// Set once the download failed; the loader then waits for no bundle.
+    /// </summary>
+    public bool IsFailed
+    {
+        get { return isFailed; }
+    }
 }
 
 internal class AssetBundleManager : MonoBehaviour
 {
     /// <summary>
     /// A batch of loaders passed to RunLoaders together with the handler to call once every one of
-    /// them has a bundle.
+    /// them has a bundle or has failed.
     /// </summary>
     private class LoadersEntry
     {
@@ -94,7 +104,7 @@ internal class AssetBundleManager : MonoBehaviour
             {
                 foreach (AssetBundleLoader l in Loaders)
                 {
-                    if (!l.IsLoaded)
+                    if (!l.IsLoaded && !l.IsFailed)
                     {
                         return false;
                     }
@@ -201,8 +211,7 @@ internal class AssetBundleManager : MonoBehaviour
             else
             {
                 // A loader not yet loaded for this path, found in this batch or in an earlier
-                // batch that had a handler, means a request is in flight; join it instead of
-                // fetching twice.
+                // batch, means a request is in flight; join it instead of fetching twice.
                 AssetBundleLoader pending_loader = FindPendingLoader(asset_path, linked_loaders);
                 if (pending_loader != null)
                 {
@@ -220,6 +229,12 @@ internal class AssetBundleManager : MonoBehaviour
                     WWWManager.Instance.RunUrlRequest(url,
                     delegate(WWW p_www)
                     {
+                        // A failed download goes to the error handlers of the loaders waiting on
+                        // it; only when none has one does it go on to the content error below.
+                        if (p_www.error != null && RaiseWWWError(currentLoader, p_www.error))
+                        {
+                            return;
+                        }
                         AssetBundle new_bundle = WWWResult.AsAssetBundle(p_www);
                         {
                             DontDestroyOnLoad(new_bundle);
@@ -245,13 +260,10 @@ internal class AssetBundleManager : MonoBehaviour
             }
         }
         
-        // Without a handler the batch is not remembered, so later batches cannot find its pending
-        // loaders to join.
-        if (handler != null)
-        {
-            LoadersEntry e = new LoadersEntry(loaders, handler);
-            loadersEntries.Add(e);
-        }
+        // Every batch is remembered, with or without a handler, so later batches can find its
+        // pending loaders to join.
+        LoadersEntry e = new LoadersEntry(loaders, handler);
+        loadersEntries.Add(e);
     }
 
     public void RunLoader(AssetBundleLoader loader)
@@ -260,15 +272,15 @@ internal class AssetBundleManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Completion is polled each frame: a batch's handler runs on the first frame after all its
-    /// loaders hold bundles, and the batch is then dropped.
+    /// Completion is polled each frame: a batch's handler, if any, runs on the first frame after all
+    /// its loaders hold bundles or have failed, and the batch is then dropped.
     /// </summary>
     public void Update()
     {
         loadersEntries.RemoveAll((LoadersEntry entry) =>
         {
             bool isDone = entry.IsDone;
-            if (isDone)
+            if (isDone && entry.Handler != null)
             {
                 entry.Handler();
             }
@@ -307,6 +319,25 @@ internal class AssetBundleManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// Returns true when the loader or one of the loaders waiting on it handled the error.
+    /// </summary>
+    private bool RaiseWWWError(AssetBundleLoader loader, string text)
+    {
+        bool handled = loader.RaiseWWWError(text);
+
+        List<AssetBundleLoader> list = null;
+        if (associatedLoaders.TryGetValue(loader, out list))
+        {
+            foreach (AssetBundleLoader l in list)
+            {
+                handled = l.RaiseWWWError(text) || handled;
+            }
+            associatedLoaders.Remove(loader);
+        }
+        return handled;
+    }
+
     private void RaiseProgress(AssetBundleLoader loader, float progress)
     {
         loader.RaiseProgress(progress);
@@ -341,7 +372,7 @@ internal class AssetBundleManager : MonoBehaviour
         {
             foreach (AssetBundleLoader l in le.Loaders)
             {
-                if (!l.IsLoaded && l.Path.ToLower() == bundlePath)
+                if (!l.IsLoaded && !l.IsFailed && l.Path.ToLower() == bundlePath)
                 {
                     return l;
                 }
