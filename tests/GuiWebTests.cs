@@ -310,6 +310,7 @@ namespace NDBook.Tests
                 WWWRequest get = new WWWRequest(WWWManager.Url("find")) { ParametersMethod = WWWRequest.ParametersMethodType.Get };
                 get.AddParameter("q", "a b+c");
                 get.AddParameter("n", 2);
+                get.AddParameter("t", "x&y=z#1%");
                 WWWRequest post = new WWWRequest(www.MakeUrl("save", WWWManager.ServerType.RemoteServer));
                 post.AddParameter("page", 3);
                 post.AddBinaryData("shot", new byte[] { 1, 2, 3 });
@@ -329,7 +330,7 @@ namespace NDBook.Tests
                 Assert.Empty(GuiLog.Drawn);
                 Assert.Equal("reply to /game/find", text);
                 Assert.True(Logged("but method is not POST!"));
-                Assert.Contains("GET /game/find?q=a%20b%2Bc&n=2 ", server.Seen);
+                Assert.Contains("GET /game/find?q=a%20b%2Bc&n=2&t=x%26y%3Dz%231%25 ", server.Seen);
                 string sent = server.Seen.Single(s => s.StartsWith("POST /game/save "));
                 Assert.Contains("name=\"page\"\r\n\r\n3\r\n", sent);
                 Assert.Contains("name=\"shot\"; filename=\"shot\"", sent);
@@ -382,6 +383,7 @@ namespace NDBook.Tests
                 Directory.CreateDirectory(dir);
                 File.WriteAllText(dir + "/page.xml", "<page>7</page>");
                 File.WriteAllText(dir + "/bad.xml", "<page>");
+                File.WriteAllText(dir + "/bom.xml", "<page>8</page>", new UTF8Encoding(true));
                 File.WriteAllBytes(dir + "/cover.png", new Texture2D(4, 2).EncodeToPNG());
                 byte[] ogg = new byte[64];
                 Encoding.ASCII.GetBytes("OggS").CopyTo(ogg, 0);
@@ -394,7 +396,11 @@ namespace NDBook.Tests
                 Func<string, WWW> load = p_name => { WWW w = new WWW("file://" + dir + "/" + p_name); UnityHost.Step(); return w; };
 
                 Assert.Equal("7", WWWResult.AsUTF8Xml(load("page.xml")).DocumentElement.InnerText);
+                Assert.Equal("8", WWWResult.AsUTF8Xml(load("bom.xml")).DocumentElement.InnerText);
                 Assert.Equal("<page>", WWWResult.AsUTF8Text(load("bad.xml")));
+                WWW png = load("cover.png");
+                int next_id = new Texture2D(1, 1).GetInstanceID() - 1;
+                Assert.Equal(next_id, WWWResult.AsTexture(png).GetInstanceID());   // one texture made, the one returned
                 Assert.Equal(2, WWWResult.AsTexture(load("cover.png")).height);
                 Assert.Equal(2f, WWWResult.AsAudio(load("song.ogg")).length);
                 Assert.NotNull(WWWResult.AsAssetBundle(load("book.bundle")).Load("text"));

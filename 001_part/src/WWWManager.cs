@@ -123,7 +123,7 @@ sealed class WWWManager : MonoBehaviour
             if (req == null)
                 continue;
             var ent = EntryOfRequest(req);
-            if (ent == null)
+            if (ent == null && !req.IsDone)
                 ent = RequestInternal(req);
             if (ent != null)
                 pack.entries.Add(ent);
@@ -170,15 +170,15 @@ sealed class WWWManager : MonoBehaviour
             foreach (var kvp in request.Parameters)
             {
                 if (isFirst == false)
-                    sb.AppendFormat("&{0}={1}", kvp.Key, kvp.Value);
+                    sb.AppendFormat("&{0}={1}", EncodeURL(kvp.Key), EncodeURL(kvp.Value));
                 else
                 {
                     isFirst = false;
-                    sb.AppendFormat("{0}={1}", kvp.Key, kvp.Value);
+                    sb.AppendFormat("{0}={1}", EncodeURL(kvp.Key), EncodeURL(kvp.Value));
                 }
             }
 
-            url = string.Format("{0}?{1}", url, EncodeURL(sb.ToString()));
+            url = string.Format("{0}?{1}", url, sb.ToString());
         }
 
         var www = wwwData == null ? new WWW(url) : new WWW(url, wwwData);
@@ -189,7 +189,7 @@ sealed class WWWManager : MonoBehaviour
 
     private static string EncodeURL(string path)
     {
-        var safe = path.Replace(" ", "%20").Replace("+", "%2B");
+        var safe = Uri.EscapeDataString(path);
         return safe;
     }
 

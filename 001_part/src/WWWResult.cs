@@ -110,13 +110,14 @@ public static class WWWResult
 			throw new WWWContentError();
 		}
 		
-		// The texture property is read twice; the returned value is a second read.
-		if (www.texture == null)
+		// Each read of the texture property makes a new texture, so it is read once.
+		Texture texture = www.texture;
+		if (texture == null)
 		{
 			throw new WWWContentError();
 		}
 		
-		return www.texture;
+		return texture;
 	}
 
 	public static AssetBundle AsAssetBundle(WWW www)
@@ -164,6 +165,8 @@ public static class WWWResult
 		// encoding throws.
 		char[] chars = new char[p_encoding.GetCharCount(p_bytes, 0, p_bytes.Length)];
 		p_encoding.GetChars(p_bytes, 0, p_bytes.Length, chars, 0);
-		return new string(chars);
+		// A leading byte order mark is no part of the text.
+		int start = chars.Length > 0 && chars[0] == '\uFEFF' ? 1 : 0;
+		return new string(chars, start, chars.Length - start);
 	}
 }
