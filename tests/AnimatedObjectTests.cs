@@ -163,6 +163,8 @@ namespace NDBook.Tests
                 Add(round, "N", 0f, 50f);
                 Add(round, "W", -100f, 0f);
                 Add(round, "S", 0f, -50f);
+                // A lone child is the centre of its ellipse and stays where it is.
+                Add(Add(p, "Lone", -200f, -200f, typeof(ObjectHorovod)), "Only", 30f, 20f);
             });
             float t0 = Time.time;
             Vector3 centre = Get<Transform>("Round").position;
@@ -180,7 +182,8 @@ namespace NDBook.Tests
             Near(Vector3.one * 2f, Get<Transform>("Move").localScale);
             StepTo(t0 + 0.5f);
             Near(Vector3.one * 1.5f, Get<Transform>("Scale").localScale);
-            Near(new Vector3(2f, 0.5f, 0f), Get<Transform>("ScaleXY").localScale);
+            Near(new Vector3(2f, 0.5f, 1f), Get<Transform>("ScaleXY").localScale);
+            Near(Get<Transform>("Lone").position + new Vector3(30f, 20f, 0f), Get<Transform>("Lone/Only").position);
             Assert.False(Get<ObjectScale>("Scale").onTapMessageOn);
 
             StepTo(t0 + 1.1f);
@@ -210,6 +213,14 @@ namespace NDBook.Tests
                 shakers.linear = true;
                 Add(shakers.gameObject, "A", -50f, 0f);
                 Add(shakers.gameObject, "B", 50f, 0f);
+                ObjectShakerGroup rockers = Add<ObjectShakerGroup>(p, "Rockers", 300f, 0f);
+                rockers.startOnAwake = true;
+                rockers.messageToStart = "ROCK";
+                rockers.angleMin = rockers.angleMax = 30f;
+                rockers.shakeTimeMin = rockers.shakeTimeMax = 0.8f;
+                rockers.dir = -1f;
+                rockers.linear = true;
+                Add(rockers.gameObject, "C", 0f, 0f);
                 ObjectOscillatorGroup oscs = Add<ObjectOscillatorGroup>(p, "Oscillators", 0f, -200f, typeof(BoxCollider));
                 oscs.dxMin = oscs.dxMax = 20f;
                 oscs.dyMin = oscs.dyMax = 0f;
@@ -219,6 +230,9 @@ namespace NDBook.Tests
                 Add(oscs.gameObject, "A", -100f, 0f);
                 Add(oscs.gameObject, "B", 100f, 0f);
             });
+            // A group started on awake sends its children their start message at once.
+            StepTo(Time.time + 0.2f);
+            Assert.Equal(30f, AngleZ(Get<ObjectShaker>("Rockers/C")), 2);
             StepTo(0.28f);
             // The tap lands in the frame (0.3 s) where the generator sends its message.
             float t0 = Tap(Get<Transform>("Oscillators"));
@@ -293,6 +307,7 @@ namespace NDBook.Tests
                 sparks.messageToStart = "SPIN";
                 sparks.changeOnTap = true;
                 Add<ObjectParticles>(p, "Glow", -200f, 0f, typeof(ParticleEmitter)).startOnAwake = true;
+                Add<ObjectParticles>(p, "Flame", -300f, 0f, typeof(ParticleEmitter)).messageToStart = "SPIN";
             });
             ObjectRotor rotor = Get<ObjectRotor>("Rotor");
             ParticleEmitter sparks = Get<ParticleEmitter>("Sparks");
@@ -303,6 +318,8 @@ namespace NDBook.Tests
             float t0 = Tap(rotor);
             Assert.True(sparks.emit);
             Assert.True(Get<ParticleEmitter>("Glow").emit);
+            // Without changeOnTap the start message turns the emitter on.
+            Assert.True(Get<ParticleEmitter>("Flame").emit);
             StepTo(t0 + 0.2f);
             Assert.Equal(90f * (1f - Mathf.Cos(Mathf.PI / 4f)) / 2f, AngleZ(rotor), 1);
             Assert.Equal(-22.5f, AngleZ(Get<Transform>("Linear")), 1);
@@ -363,14 +380,20 @@ namespace NDBook.Tests
         }
 
         [Theory]
-        [InlineData(true)]
-        [InlineData(false)]
-        public void MirrorShowsTheLastFrontCameraOnceAuthorized(bool p_authorized)
+        [InlineData(true, true)]
+        [InlineData(false, false)]
+        [InlineData(false, true)]
+        public void MirrorShowsTheLastFrontCameraOnceAuthorized(bool p_authorized_before, bool p_authorized)
         {
-            UnityHost.SetAuthorization(p_authorized);
+            // Authorization is asked once a run: each case is a first run.
+            typeof(ObjectMirror).GetField("autorized", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
+            UnityHost.SetAuthorization(p_authorized_before);
             UnityHost.SetWebCamDevices(new WebCamDevice("Back", false), new WebCamDevice("Front A", true),
                 new WebCamDevice("Front B", true));
             Run(p => Add<ObjectMirror>(p, "Mirror", 0f, 0f, typeof(MeshRenderer)));
+            // The user answers the request, which completes the next frame.
+            UnityHost.SetAuthorization(p_authorized);
+            UnityHost.Step();
             WebCamTexture cam = Get<Renderer>("Mirror").material.mainTexture as WebCamTexture;
             Assert.Equal(p_authorized, cam != null);
             if (p_authorized)
@@ -421,6 +444,20 @@ namespace NDBook.Tests
                 UnityHost.Step();
             }
             Assert.Equal(v, filter.mesh.vertices);
+
+            // Resized to half its width, it curls at its new size: the right edge, 512 out, lies on
+            // the cylinder's back.
+            UnityHost.SetMouse(500f, 700f, false);
+            UnityHost.Step();
+            Get<MeshRoller>("Roller").Size = new Vector2(512f, 100f);
+            Get<MeshRoller>("Roller").updateMesh();
+            foreach (float x in new[] { 300f, 200f })
+            {
+                UnityHost.SetMouse(x, 384f, true);
+                UnityHost.Step();
+            }
+            cyl = 200f - 400f * 312f / 1024f;
+            Near(new Vector3(cyl - (512f - cyl - Mathf.PI * 100f), 100f, -200f), filter.mesh.vertices[9]);
         }
 
         [Fact]

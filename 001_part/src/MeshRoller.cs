@@ -139,13 +139,16 @@ public class MeshRoller : TouchObject
 
 
     /// <summary>
-    /// Rescales the current vertices, which may already be curled, and does not refresh vBase or
-    /// the UVs.
+    /// Rescales the flat mesh and takes the result as the new rest shape and bounds, as Awake does;
+    /// the UVs are kept, as scaling leaves them right.
     /// </summary>
     public void updateMesh()
     {
         print("updateMesh: " + size.ToString());
+        mesh.vertices = vBase;
         resizeMesh(size);
+        createVBase();
+        meshSize = getMeshSize(mesh);
 
     }
 

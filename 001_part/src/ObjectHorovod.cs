@@ -54,9 +54,9 @@ public class ObjectHorovod : TouchObject {
 						angle[i]=Mathf.Atan2 (pos.y-y0, pos.x-x0);
 						float lMax=Mathf.Sqrt (Mathf.Pow (a*Mathf.Cos (angle[i]), 2)+Mathf.Pow (b*Mathf.Sin (angle[i]), 2));
 						float lCur=Mathf.Sqrt (Mathf.Pow (pos.x-x0, 2)+Mathf.Pow (pos.y-y0, 2));
-						// Square root of the distance ratio, so a child halfway out on its ray
-						// orbits at about 0.71 of the ellipse radius.
-						rate[i]=Mathf.Sqrt(lCur/lMax);
+						// Distance ratio, so a child halfway out on its ray orbits at half the
+						// ellipse radius; a child at the centre (a lone child) stays there.
+						rate[i]=lMax>0 ? lCur/lMax : 0;
 				}
 		}
 

@@ -13,10 +13,11 @@ public class ObjectMirror : ObjBase {
 	
 		private void init(){
 				string deviceName = null;
-				// Authorization is only requested here; the camera lookup below runs in the same
-				// call and does not wait for the answer.
+				// The first mirror asks for authorization and looks the camera up once the answer
+				// has come, calling this again.
 				if (!autorized) {
 						StartCoroutine (initCam ());
+						return;
 				}
 
 				print (Application.HasUserAuthorization(UserAuthorization.WebCam));
@@ -29,7 +30,7 @@ public class ObjectMirror : ObjBase {
 					
 						print(deviceName);
 						if(deviceName!=null){
-								WebCamTexture webcamTexture = new WebCamTexture(deviceName, 128, 128, 30);
+								webcamTexture = new WebCamTexture(deviceName, 128, 128, 30);
 								renderer.material.mainTexture = webcamTexture;
 								webcamTexture.Play();
 						}
@@ -37,9 +38,15 @@ public class ObjectMirror : ObjBase {
 		}
 
 	private static bool autorized = false;
+	private WebCamTexture webcamTexture;
+
+	void OnDestroy(){
+		if(webcamTexture!=null) webcamTexture.Stop();
+	}
 
 	private IEnumerator initCam(){
 		yield return Application.RequestUserAuthorization(UserAuthorization.WebCam);
-	
+		autorized = true;
+		init ();
 	}
 }

@@ -2,7 +2,8 @@ using UnityEngine;
 
 
 /// <summary>
-/// Switches the particle emitter on or off; taps toggle it only when changeOnTap is set.
+/// Switches the particle emitter on or off; taps toggle it only when changeOnTap is set, and the
+/// start message turns it on, or toggles it when changeOnTap is set.
 /// </summary>
 public class ObjectParticles : TouchObject {
 		public bool startOnAwake=false;
@@ -19,7 +20,12 @@ public class ObjectParticles : TouchObject {
 		
 		override protected void CatchMessage(string message){
 				if((message!=null)&&(message.Length>0)){
-						if(message==messageToStart) activateOnTap();
+						if(message==messageToStart) {
+								// Without changeOnTap the tap action leaves the emitter as it is, so
+								// the start message turns it on here.
+								if(!changeOnTap) particleEmitter.emit=true;
+								activateOnTap();
+						}
 				}
 		}
 

@@ -27,9 +27,8 @@ public class ObjectScaleXY : TouchObject {
 						float dTime=Time.time-startTime;
 						if(dTime<scaleTime) {
 								float cposion=Mathf.Cos (dTime*2*Mathf.PI*number/scaleTime);
-								// Starts from zero, so Z scale is set to 0 for the whole pulse and
-								// comes back only when the pulse ends.
-								Vector3 tScale=Vector3.zero;
+								// Starts from the start scale, so Z keeps its value.
+								Vector3 tScale=startScale;
 								tScale.x=startScale.x*(1+0.5f*(1-cposion)*(scaleX-1));
 								tScale.y=startScale.y*(1+0.5f*(1-cposion)*(scaleY-1));
 								transform.localScale=tScale;

@@ -48,9 +48,9 @@ public class ObjectShakerGroup : TouchObject {
 		
 		void Start(){
 				if(startOnAwake){
-						// Runs in Start so each child's Awake has already set isON, which makes
-						// their start-message handlers ignore this broadcast.
-						SendMessage (onTapMessage);
+						// The children's Awake ran inside AddComponent, before startOnAwake was
+						// set, so this broadcast of their start message starts them.
+						SendMessage ((messageToStart!=null && messageToStart.Length>0) ? messageToStart : onTapMessage);
 				}
 		}
 		
