@@ -32,8 +32,8 @@ public class BezierDeformer : MonoBehaviour {
     // Applies a deformation of deformable plane
     public void ApplyDeformation( DeformablePlane p_mesh ) {
         p_mesh.ApplyXZPlaneDeformation( ( float p_t ) => {
-            // P2 and P3 are passed swapped compared with their field names, so P3 acts as the
-            // second inner control point and P2 as the end point.
+            // Bezier.Cubic takes the end point third and the second inner point last, so the
+            // curve ends at P3 with P2 as its second inner control point.
             return Bezier.Cubic( P0, P1, P3, P2, p_t );
         } );
     }

@@ -37,6 +37,7 @@ public class PlaneElement : MonoBehaviour
     private Vector2 m_size = Vector2.zero;
     private Texture m_tex0;
     private AutoSizeMode m_auto_size_mode;
+    private Mesh m_mesh;
     private bool m_is_debug_mode = false;
 
     /// <summary>
@@ -106,7 +107,13 @@ public class PlaneElement : MonoBehaviour
         {
             var size = RealSize;
             MeshFilter mesh_filter = Inv.NotNull(GetComponent<MeshFilter>());
-            mesh_filter.mesh = CreatePlaneMesh(size.x, size.y);
+            // Releases the mesh made for the previous size, at once, as edit mode allows no Destroy.
+            if (m_mesh != null)
+            {
+                DestroyImmediate(m_mesh);
+            }
+            m_mesh = CreatePlaneMesh(size.x, size.y);
+            mesh_filter.mesh = m_mesh;
 
             // RequireComponent ensures a BoxCollider, so the cast holds. Its thin depth of 0.1
             // lets the flat panel be hit.
