@@ -119,14 +119,21 @@ namespace NDBook.Tests
             Texture turning = Child(roller.gameObject, "page1").GetComponent<Renderer>().material.mainTexture;
             Assert.IsType<RenderTexture>(turning);
             Assert.Equal(1024, turning.width);
+            PUBLIC.SwitchToPage(2);             // asked while the turn animates: dropped
 
             Assert.True(Turned(1));
+            UnityHost.Step(20);
+            Assert.Equal(1, PUBLIC.CurrentPageNo);
             Assert.True(first == null);
             Assert.Equal("Page-2(Clone)", Page.name);
             Assert.True(Find<DefaultPageController>().PrevButton.GetComponent<Renderer>().enabled);
 
+            int loads = 0;
+            UnityHost.RegisterBundle(SampleBook.StreamingAssets + "/Page-1", () => { loads++; return SampleBook.Page(0); });
             PUBLIC.SwitchToPreviousPage();
+            PUBLIC.SwitchToPreviousPage();      // asked again while the page loads: dropped
             Assert.True(Turned(0));
+            Assert.Equal(1, loads);
             PUBLIC.SwitchToPage(2);
             Assert.True(Turned(2));
             Assert.False(Find<DefaultPageController>().NextButton.GetComponent<Renderer>().enabled);

@@ -98,8 +98,8 @@ public class NDBook : MonoBehaviour
 
     IEnumerator DoPageSwitching(int p_new_page_index, NDBPage p_new_page, PageChangingDirection p_changing_direction, bool p_control_switching)
     {
-        // Cleared only by the changer's finish callback; if the changer interface is missing, this
-        // stays true and Next and Prev are blocked.
+        // Already set by SwitchToPage; cleared only by the changer's finish callback. If the changer
+        // interface is missing, this stays true and Next and Prev are blocked.
         m_page_changing_in_progress = true;
 
         // prepare pages changer view
@@ -250,6 +250,9 @@ public class NDBook : MonoBehaviour
         Inv.Ensure(p_index >= 0 && p_index < m_pages_manager.PagesCount, 
                     "Incorrect page index '{0}'", p_index);
 
+        // Set before the page loads, so that turns asked for meanwhile are dropped.
+        m_page_changing_in_progress = true;
+
         // Direction compares against the current index, so it must be read before the index
         // changes.
         bool isNextPage = p_index > m_active_page_index;
@@ -265,6 +268,10 @@ public class NDBook : MonoBehaviour
                 newPage = acquiredPage;
             }) 
         );
+
+        // DoPageSwitching keeps the flag until the turn ends; the first page and a page that could
+        // not be acquired clear it here.
+        m_page_changing_in_progress = newPage != null && m_active_page != null;
 
         if (m_active_page != null)
         {
@@ -441,10 +448,10 @@ public class NDBook : MonoBehaviour
     [EventHandler(EventName = "NDBook.Game.SwitchToPage")]
     private void OnSwitchToPage(int p_page_index)
     {
-        if (m_active_page_index != p_page_index)
+        if (m_active_page_index != p_page_index && !m_page_changing_in_progress)
         {
-            // Skips the request only when the page is already active, so it can run while another
-            // turn is in progress.
+            // Skips the request when the page is already active or while another turn is in
+            // progress.
             StartCoroutine(SwitchToPage(p_page_index, false));
         }
     }
@@ -469,7 +476,8 @@ public class NDBook : MonoBehaviour
             return;
         }
 
-        // New turns are dropped while one animates, so the active page is never released twice.
+        // New turns are dropped while one loads or animates, so the active page is never released
+        // twice.
         if (m_page_changing_in_progress) return;
 
         if (m_active_page_index < m_pages_manager.PagesCount - 1)
