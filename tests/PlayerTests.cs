@@ -144,6 +144,19 @@ namespace NDBook.Tests
         }
 
         [Fact]
+        public void RenderingToATextureGivesEachObjectItsLayerBack()
+        {
+            StartBook();
+            GameObject root = new GameObject("root"), hidden = new GameObject("hidden");
+            hidden.transform.parent = root.transform;
+            hidden.layer = NDBRTTService.Layer_Invisible;
+            NDBRTTService rtt = MonoBehaviourSingleton<NDBRTTService>.I;
+            rtt.RenderObjectToTexture(root, rtt.PrepareOffscreenTexture(null));
+            Assert.Equal(NDBRTTService.Layer_Visible, root.layer);
+            Assert.Equal(NDBRTTService.Layer_Invisible, hidden.layer);
+        }
+
+        [Fact]
         public void PagesComeBackWithTheirOwnStatesAndStartAfterATurn()
         {
             SampleBook.Setup(m_folder);

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 
 public class NDBRTTService : MonoBehaviourSingleton<NDBRTTService>
@@ -54,9 +55,10 @@ public class NDBRTTService : MonoBehaviourSingleton<NDBRTTService>
     /// </summary>
     public void RenderObjectToTexture(GameObject p_go, Texture p_target_texture)
     {
-        // Only the root's layer is recorded, and the whole hierarchy is restored to it. Children
-        // that had other layers lose them.
-        int old_object_layer = p_go.layer;
+        // Each object's own layer is recorded, so children on other layers than the root get
+        // theirs back.
+        var old_layers = new Dictionary<GameObject, int>();
+        Utils.ProcessTransformHierarchy(p_go.transform, gameObject => old_layers[gameObject] = gameObject.layer);
         SetLayer(p_go, Layer_OffscreenRender);
 
         Camera offscreen_cam = GetOffscreenRenderCamera();
@@ -64,7 +66,10 @@ public class NDBRTTService : MonoBehaviourSingleton<NDBRTTService>
         offscreen_cam.targetTexture = (RenderTexture)p_target_texture;
         offscreen_cam.Render();
 
-        SetLayer(p_go, old_object_layer);
+        foreach (var old_layer in old_layers)
+        {
+            old_layer.Key.layer = old_layer.Value;
+        }
     }
 
     GameObject m_camera_helper;
