@@ -206,7 +206,7 @@ namespace NDBook.Tests
                     byte[] png = File.ReadAllBytes(a["texture"].Value);
                     Assert.Equal(new byte[] { 137, 80, 78, 71, 0, 0, 2, 0, 0, 0, 1, 128 }, png.Take(4).Concat(png.Skip(16).Take(8)));
                 }
-                Assert.Equal(2, Object.FindObjectsOfType(typeof(NDBPage)).Length);
+                Assert.Empty(Object.FindObjectsOfType(typeof(NDBPage)));
                 Assert.DoesNotContain(Object.FindObjectsOfType(typeof(Transform)), t => t.name.StartsWith("Page ["));
             }
             finally

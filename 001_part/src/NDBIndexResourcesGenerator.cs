@@ -132,9 +132,9 @@ public class NDBIndexResourcesGenerator : MonoBehaviour {
         
         yield return new WaitForEndOfFrame();
 
-        // Only the page root is destroyed; the instantiated prefab object itself stays in the
-        // scene.
+        // The page root is a separate object, so it goes along with the instantiated prefab.
         Destroy( pageRoot );
+        Destroy( pageInstance );
 
         // Start next page
         PendingPageProcess( p_page_index + 1 );
