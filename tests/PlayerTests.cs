@@ -215,6 +215,18 @@ namespace NDBook.Tests
         }
 
         [Fact]
+        public void MouseDragReportsTheMoveOfTheLastFrame()
+        {
+            new GameObject("Touch", typeof(TouchDevice));
+            foreach (float x in new[] { 900f, 850f, 800f })
+            {
+                UnityHost.SetMouse(x, 400f, true);
+                UnityHost.Step();
+            }
+            Assert.True(TouchDevice.Touches[0].DeltaPosition == new Vector2(-50f, 0f), TouchDevice.Touches[0].DeltaPosition.ToString());
+        }
+
+        [Fact]
         public void SwipeReleasedBeforeHalfwayFallsBack()
         {
             StartBook();

@@ -97,7 +97,7 @@ public class TouchDevice : MonoBehaviourSingleton<TouchDevice>
         }
 
         if( mouse_moved == true )
-            m_last_moved_mouse_position = m_mouse_position;
+            m_last_moved_mouse_position = mpos;
         m_mouse_position = mpos;
 	}
 }
