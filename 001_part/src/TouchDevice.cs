@@ -141,8 +141,8 @@ public class TouchDeviceDebugDrawer : MonoBehaviour
 
         m_mtl.SetPass( 0 );
         
-        GL.LoadPixelMatrix();
         GL.PushMatrix();
+        GL.LoadPixelMatrix();
         {
             foreach (var touch in td.TouchesArray)
             {
