@@ -65,10 +65,11 @@ public class NDBookMain : MonoBehaviour
             AssetBundle        indexBundle = indexLoader.assetBundle;
 
             GameObject         descGameObject  = (GameObject)descBundle.Load("Book-Description", typeof(GameObject));
-            // Only logs; a missing object still fails on the next line.
+            // Without the object the player can't start, so it stays in this scene.
             if (descGameObject == null)
             {
                 Logs.LogE("Fail to load book description object !!!");
+                yield break;
             }
 
             NDBookDescription   desc        = descGameObject.GetComponent<NDBookDescription>();
@@ -96,9 +97,12 @@ public class NDBookMain : MonoBehaviour
         else
         {
             Logs.LogW("Fail to loade asset bundle. Error:");
-            // Only the description error is logged, even when the index bundle is the one that
+            // The description error is logged, or the index error when only the index bundle
             // failed.
-            Logs.LogW(descLoader.error);
+            Logs.LogW(string.IsNullOrEmpty(descLoader.error) ? indexLoader.error : descLoader.error);
+
+            descLoader.Dispose();
+            indexLoader.Dispose();
         }
     }
 
