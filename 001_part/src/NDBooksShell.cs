@@ -27,6 +27,7 @@ public class NDBooksShell : MonoBehaviour
     public String BookPlayerScene;
 
     private bool m_shell_is_initialized = false;
+    private Vector2 m_scroll_position = Vector2.zero;
 
     /// <summary>
     /// Gets the book bundle name mask for current platform.
@@ -155,11 +156,11 @@ public class NDBooksShell : MonoBehaviour
         Rect viewRect = new Rect(10, 50, Screen.width - 20, Screen.height - 60);
         GUI.Box(viewRect, String.Empty);
 
-        // The content rect equals the view and the scroll is fixed at zero, so books past the
-        // bottom cannot be reached.
-        GUI.BeginScrollView(viewRect, Vector2.zero, new Rect(0, 0, viewRect.width, viewRect.height));
-
         float bookHeight = 150;
+
+        // The content is as tall as the rows of books and the scroll is kept, so books past the
+        // bottom can be scrolled to.
+        m_scroll_position = GUI.BeginScrollView(viewRect, m_scroll_position, new Rect(0, 0, viewRect.width, m_books.Count * (bookHeight + 10)));
 
         for (int n = 0; n < m_books.Count; n++)
         {
