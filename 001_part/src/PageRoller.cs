@@ -220,7 +220,8 @@ public class PageRoller : MonoBehaviour, INDBPagesChanger {
             changingIsDone = true;
         } );
 
-        float prevt = 0f;
+        // Starts from the roll's start value, 0 for the next page and 1 for the previous one.
+        float prevt = m_t;
 
         while( true ) {
             var t = m_control_callback();
