@@ -352,7 +352,7 @@ public class NDBook : MonoBehaviour
 
         var cam = Camera.main;
         // Slides back to the same off-screen height the index started from.
-        Vector3 targetPosition = new Vector3(0, cam.orthographicSize * 2, BookIndex.transform.position.z);
+        Vector3 targetPosition = new Vector3(0, cam.transform.position.y + cam.orthographicSize * 2, BookIndex.transform.position.z);
         
         bool done = false;
         do
