@@ -314,6 +314,15 @@ namespace NDBook.Tests
             UnityHost.Step(55);
             Assert.False(PUBLIC.DictorIsPlayed);
             Assert.Equal(new[] { "started twice", "stopped", "started once", "stopped" }, events.Skip(6));
+
+            // A repeated narration that replaces a single one on its source plays all its repeats.
+            Events.Self.Send("NDBook.Sound.Play", new PlaySoundDesc { Channel = SoundChannelType.Announcer, Clip = UnityHost.NewAudioClip("single", 1f) });
+            UnityHost.Step(10);
+            Events.Self.Send("NDBook.Sound.Play", new PlaySoundDesc { Channel = SoundChannelType.Announcer, Clip = UnityHost.NewAudioClip("repeated", 1f), Repeats = 2 });
+            UnityHost.Step(60);
+            Assert.True(PUBLIC.DictorIsPlayed);
+            UnityHost.Step(50);
+            Assert.Equal(new[] { "started single", "stopped", "started repeated", "stopped" }, events.Skip(10));
         }
 
         [Fact]

@@ -27,6 +27,11 @@ public class SoundChannel2
         /// Counts the plays handed out on the source, so a loops counter sees its source reused.
         /// </summary>
         public int Plays = 0;
+
+        /// <summary>
+        /// The play that the stop watcher waits on, so it leaves the source alone once a newer play has it.
+        /// </summary>
+        public int QueuedPlay = 0;
         
         public SoundSource(AudioSource p_source)
         {
@@ -193,6 +198,7 @@ public class SoundChannel2
     private void PendingSourceToStop(SoundSource p_source)
     {                
         p_source.Source.Play();
+        p_source.QueuedPlay = p_source.Plays;
         m_played_queue.Add(p_source);
         // Only the first entry starts the watcher; it exits once the queue empties.
         if (m_played_queue.Count == 1)
@@ -207,8 +213,10 @@ public class SoundChannel2
         {
             m_played_queue.RemoveAll(s =>
             {
-                bool need_remove = !s.Source.isPlaying;
-                if (need_remove)
+                // A source stopped and handed to a newer play is left to that play.
+                bool reused = s.QueuedPlay != s.Plays;
+                bool need_remove = reused || !s.Source.isPlaying;
+                if (need_remove && !reused)
                 {
                     s.StopPlayback();
                 }
