@@ -166,6 +166,7 @@ namespace NDBook.Tests
             lamp.prefab.GetComponent<NDBObject>().DefaultState = new NDBRuntimeId { Id = off.RuntimeId };
             clock.prefab.GetComponent<NDBObject>().Children = new List<NDBObjectInstanceDesc> { State("Tick"), State("Tock") };
             shadow.isVisible = false;
+            shadow.prefab.layer = NDBRTTService.Layer_Invisible;
             kite.prefab.GetComponent<NDBSimpleMotion>().TargetLocalPosition = new Vector3(100f, 0f, 0f);
             kite.prefab.GetComponent<NDBSimpleMotion>().MotionCurve = AnimationCurve.Linear(0f, 0f, 1f, 1f);
             UnityHost.RegisterBundle(SampleBook.StreamingAssets + "/Page-2", () =>
@@ -182,6 +183,8 @@ namespace NDBook.Tests
             string Shown() => string.Join(" ", new[] { "LampOff", "LampOn", "Shadow", "Tick", "Tock" }
                 .Where(n => Child(root, n + "(Clone)").activeInHierarchy));
             Assert.Equal("LampOff", Shown());
+            Assert.Equal(NDBRTTService.Layer_Invisible, Child(root, "Shadow(Clone)").layer);
+            Assert.Equal(NDBRTTService.Layer_Visible, Child(root, "Kite(Clone)").layer);
             Transform kiteShown = Child(root, "Kite(Clone)").transform;
             float start = kiteShown.position.x;
             UnityHost.Step(10);

@@ -86,9 +86,36 @@ public class NDBook : MonoBehaviour
 
     #region Page Switching implementation
 
+    // The own layers of the objects of hidden pages, given back when their page shows.
+    Dictionary<GameObject, int> m_own_layers = new Dictionary<GameObject, int>();
+
     void SetPageLayer(NDBPage p_page, int p_layer)
     {
-        NDBRTTService.SetLayer(p_page.PageRoot, p_layer);
+        // Objects of released pages are dropped.
+        foreach (GameObject gone in new List<GameObject>(m_own_layers.Keys))
+        {
+            if (gone == null) m_own_layers.Remove(gone);
+        }
+
+        // Hiding keeps each object's own layer and showing gives it back, so parts on other layers
+        // than the page keep theirs.
+        Utils.ProcessTransformHierarchy(p_page.PageRoot.transform, p_object =>
+        {
+            int own_layer;
+            if (p_layer != NDBRTTService.Layer_Visible)
+            {
+                if (!m_own_layers.ContainsKey(p_object))
+                {
+                    m_own_layers[p_object] = p_object.layer;
+                }
+                p_object.layer = p_layer;
+            }
+            else if (m_own_layers.TryGetValue(p_object, out own_layer))
+            {
+                p_object.layer = own_layer;
+                m_own_layers.Remove(p_object);
+            }
+        });
     }
 
     void RenderPageToTexture(NDBPage p_page, Texture p_target_texture)
