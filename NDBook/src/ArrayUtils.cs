@@ -37,11 +37,11 @@ public static class ArrayUtils
         {
             // Moves the tail after the index aside, shrinks the array, then writes the tail back
             // one slot earlier. For length 5 and index 1, elements 2..4 land at 1..3.
-            int change_first_elem_count = p_array.Length - p_index - 1;
-            T[] change_first_elems = new T[change_first_elem_count];
-            Array.Copy(p_array, p_index + 1, change_first_elems, 0, change_first_elem_count);
+            int tail_count = p_array.Length - p_index - 1;
+            T[] tail_elems = new T[tail_count];
+            Array.Copy(p_array, p_index + 1, tail_elems, 0, tail_count);
             Array.Resize(ref p_array, p_array.Length - 1);
-            Array.Copy(change_first_elems, 0, p_array, p_index, change_first_elem_count);
+            Array.Copy(tail_elems, 0, p_array, p_index, tail_count);
         }
     }
 

@@ -262,8 +262,7 @@ internal class AssetBundleManager : MonoBehaviour
         
         // Every batch is remembered, with or without a handler, so later batches can find its
         // pending loaders to join.
-        LoadersEntry e = new LoadersEntry(loaders, handler);
-        loadersEntries.Add(e);
+        loadersEntries.Add(new LoadersEntry(loaders, handler));
     }
 
     public void RunLoader(AssetBundleLoader loader)
@@ -290,16 +289,16 @@ internal class AssetBundleManager : MonoBehaviour
 
 ///////////    Privates   ////////////////////
 
-    private void AssociateLoaders(AssetBundleLoader loader1, AssetBundleLoader loader2)
+    private void AssociateLoaders(AssetBundleLoader ownerLoader, AssetBundleLoader waitingLoader)
     {
         List<AssetBundleLoader> list = null;
-        if (!associatedLoaders.TryGetValue(loader1, out list))
+        if (!associatedLoaders.TryGetValue(ownerLoader, out list))
         {
             list = new List<AssetBundleLoader>();
-            associatedLoaders.Add(loader1, list);
+            associatedLoaders.Add(ownerLoader, list);
         }
         
-        list.Add(loader2);
+        list.Add(waitingLoader);
     }
 
     private void RaiseLoaded(AssetBundleLoader loader, AssetBundle bundle)

@@ -29,8 +29,8 @@ public class CameraSizeUpdater : MonoBehaviour
         Camera c = Inv.NotNull(camera);
         if (adjustNeeded)
         {
-            float aspectCorrection = viewportWidth/viewportHeight;
-            float adjustFactor = nativeAspect / aspectCorrection;
+            float screenAspect = viewportWidth/viewportHeight;
+            float adjustFactor = nativeAspect / screenAspect;
             c.orthographicSize = adjustFactor * staticCameraSize;
         }
         else

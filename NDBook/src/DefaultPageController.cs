@@ -42,7 +42,7 @@ public class DefaultPageController : MonoBehaviour, INDBPageController {
             // When the target is wider than half the screen width, the horizontal bounds switch to
             // the camera's actual view width.
             if ( maxX > screenHalf ) {
-                var aspect = (float)Screen.width / (float)Screen.height;
+                var aspect = (float)Screen.width / Screen.height;
                 var camHalfWidth = camera.orthographicSize * aspect; 
                 maxX = camHalfWidth;
                 minX = -camHalfWidth;

@@ -14,8 +14,7 @@ public static class Drawing
 			if( m_texture_point == null )
 			{
 				m_texture_point = new Texture2D(1, 1, TextureFormat.ARGB32, true);
-				Color white = Color.white;
-				m_texture_point.SetPixel(0, 0, white);
+				m_texture_point.SetPixel(0, 0, Color.white);
 				m_texture_point.Apply();
 				// Point filtering keeps the stretched single pixel a flat color.
 				m_texture_point.filterMode = FilterMode.Point;
@@ -55,9 +54,9 @@ public static class Drawing
 		Matrix4x4 saveMatrix = GUI.matrix;
 
 		// Translate to the start point and rotate around it.
-		Vector2 scaleSnap = p_a;
-		GUI.matrix = Matrix4x4.TRS(scaleSnap, Quaternion.identity, Vector3.one);
-		GUIUtility.RotateAroundPivot(angle, scaleSnap);
+		Vector2 pivot = p_a;
+		GUI.matrix = Matrix4x4.TRS(pivot, Quaternion.identity, Vector3.one);
+		GUIUtility.RotateAroundPivot(angle, pivot);
 
 		// Concatenate with the saved matrix.
 		GUI.matrix = saveMatrix * GUI.matrix;
@@ -76,7 +75,7 @@ public static class Drawing
 		// Draws p_segments straight pieces; zero or fewer draws nothing.
 		for(int i = 1; i <= p_segments; i++)
 		{
-			float t = (float)i / (float)p_segments;
+			float t = (float)i / p_segments;
 			Vector2 point = Bezier.Cubic(p_p1, p_tangent1, p_p2, p_tangent2, t);
 			DrawLine(last_point, point, p_width);
 			last_point = point;

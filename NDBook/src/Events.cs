@@ -216,12 +216,12 @@ sealed class Events : MonoBehaviourWrappedSingleton<Events> {
     public void Unsubscribe(IEventSubscriber p_subscriber) {
         Inv.CheckNotNull(p_subscriber);
         // Stops at the first match, since one entry object belongs to a single event list.
-        foreach (var subscriber in subscribers.Values) {
-            var idx = subscriber.FindIndex(entry => {
+        foreach (var entries in subscribers.Values) {
+            var idx = entries.FindIndex(entry => {
                 return p_subscriber == entry;
             });
             if (idx >= 0) {
-                subscriber[idx].Removed = true;
+                entries[idx].Removed = true;
                 needRemoveSubscribers = true;
                 break;
             }

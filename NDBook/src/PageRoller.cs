@@ -90,11 +90,11 @@ public class PageRoller : MonoBehaviour, INDBPagesChanger {
         var deformable_plane = new DeformablePlane();
         deformable_plane.Initialize(Width, Height, 25);
 
-        var page1s_mf = page_object.GetComponent<MeshFilter>();
-        page1s_mf.mesh = deformable_plane.GetMesh();
+        var mesh_filter = page_object.GetComponent<MeshFilter>();
+        mesh_filter.mesh = deformable_plane.GetMesh();
 
-        var page1s_rend = page_object.GetComponent<MeshRenderer>();
-        page1s_rend.material = p_material;
+        var mesh_renderer = page_object.GetComponent<MeshRenderer>();
+        mesh_renderer.material = p_material;
 
         p_deformable_plane = deformable_plane;
 
@@ -148,9 +148,7 @@ public class PageRoller : MonoBehaviour, INDBPagesChanger {
         float y_offset = 0;
 
         // The vertical radius is halved, making the roll trace an ellipse rather than a circle.
-        var m = new Vector2( Mathf.Sin( angle ) * p_radius + x_offset, Mathf.Cos(angle ) * p_radius * 0.5f + y_offset );
-
-        return m;
+        return new Vector2( Mathf.Sin( angle ) * p_radius + x_offset, Mathf.Cos(angle ) * p_radius * 0.5f + y_offset );
     }
 
     private void EvaluateRollingAt(float p_t) {

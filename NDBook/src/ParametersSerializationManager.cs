@@ -45,7 +45,7 @@ static class ParametersSerializationManager {
             p_writer.WriteObj(entry.name);
             entry.encode(p_writer, p_value);
         } else {
-            bool customSerialize = true;
+            bool writeGeneric = true;
             // если значение не является nil
             if (p_value != null) {
                 // ищем метод WriteToStream
@@ -57,10 +57,10 @@ static class ParametersSerializationManager {
                     // resolves from the calling assembly.
                     p_writer.WriteObj(valueType.ToString());
                     write_method.Invoke(p_value, new object[] { p_writer });
-                    customSerialize = false;
+                    writeGeneric = false;
                 }
             }
-            if (customSerialize) {
+            if (writeGeneric) {
                 // Values with no encoder and no WriteToStream method, null included, fall back to
                 // the stream's own WriteObj.
                 p_writer.WriteObj("#generic");

@@ -72,11 +72,11 @@ public class ParametersStorage {
                 writer.WriteInt32(0);
             } else {
                 writer.WriteInt32(m_parameters.Count);
-                foreach (var value in m_parameters) {
-                    writer.WriteObj(value.Key);
+                foreach (var entry in m_parameters) {
+                    writer.WriteObj(entry.Key);
                     // Null is written as the marker string "#NULL#", so a real string with that
                     // text also reads back as null.
-                    ParametersSerializationManager.EncodeValue(writer, value.Value == null ? "#NULL#" : value.Value);
+                    ParametersSerializationManager.EncodeValue(writer, entry.Value == null ? "#NULL#" : entry.Value);
                 }
             }
         });

@@ -180,7 +180,7 @@ public class PlaneElement : MonoBehaviour
 
     protected virtual Mesh CreatePlaneMesh(float width, float height)
     {
-        Mesh mesh = new Mesh
+        return new Mesh
         {
             vertices = PlaneVertices(width, height),
             uv = new[]
@@ -193,8 +193,6 @@ public class PlaneElement : MonoBehaviour
 
             triangles = new[] { 0, 1, 2, 2, 3, 0 },
         };
-
-        return mesh;
     }
 
     /// <summary>

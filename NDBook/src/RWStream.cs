@@ -20,7 +20,7 @@ public sealed class RWStream : Stream, IStreamReader, IStreamWriter
     private IFormatter m_formatter = null;
 
     private static readonly int alignment = 1024;
-    private static readonly int temp_alignment = (int)8;
+    private static readonly int temp_alignment = 8;
 
     public RWStream()
     {
@@ -93,11 +93,11 @@ public sealed class RWStream : Stream, IStreamReader, IStreamWriter
     }
 
     private delegate T ReadNativeFunc<T>( byte[] bytes );
-    private static ReadNativeFunc<bool> rn_ab = (byte[] b) => BitConverter.ToBoolean(b, 0);
-    private static ReadNativeFunc<int> rn_base = (byte[] b) => BitConverter.ToInt32(b, 0);
+    private static ReadNativeFunc<bool> rn_bool = (byte[] b) => BitConverter.ToBoolean(b, 0);
+    private static ReadNativeFunc<int> rn_i32 = (byte[] b) => BitConverter.ToInt32(b, 0);
     private static ReadNativeFunc<long> rn_i64 = (byte[] b) => BitConverter.ToInt64(b, 0);
-    private static ReadNativeFunc<float> rn_f1 = (byte[] b) => BitConverter.ToSingle(b, 0);
-    private static ReadNativeFunc<double> rn_f2 = (byte[] b) => BitConverter.ToDouble(b, 0);
+    private static ReadNativeFunc<float> rn_f32 = (byte[] b) => BitConverter.ToSingle(b, 0);
+    private static ReadNativeFunc<double> rn_f64 = (byte[] b) => BitConverter.ToDouble(b, 0);
 
     private T readNative<T>( ReadNativeFunc<T> f )
     {
@@ -217,25 +217,25 @@ public sealed class RWStream : Stream, IStreamReader, IStreamWriter
 
     public override int Read(byte[] p_buffer, int p_offset, int p_count)
     {
-        int old_pos = 0;
+        int new_pos = 0;
         int rc = 0;
 
-        int nval = m_position + p_count;
-        if (nval > m_length)
+        int requested_end = m_position + p_count;
+        if (requested_end > m_length)
         {
-            old_pos = m_length;
+            new_pos = m_length;
             rc = m_length - m_position;
         }
         else
         {
-            old_pos = nval;
+            new_pos = requested_end;
             rc = p_count;
         }
 
         if (rc > 0)
         {
             Array.Copy(m_buffer, m_position, p_buffer, p_offset, rc);
-            m_position = old_pos;
+            m_position = new_pos;
         }
 
         return rc;
@@ -264,9 +264,7 @@ public sealed class RWStream : Stream, IStreamReader, IStreamWriter
                 break;
         }
 
-        var new_pos = relative_base + (int)p_offset;
-
-        m_position = new_pos;
+        m_position = relative_base + (int)p_offset;
         return m_position;
     }
 
@@ -362,11 +360,11 @@ public sealed class RWStream : Stream, IStreamReader, IStreamWriter
 
     public bool ReadBool()
     {
-        return readNative<bool>(rn_ab);
+        return readNative<bool>(rn_bool);
     }
     public int ReadInt32()
     {
-        return readNative<int>(rn_base);
+        return readNative<int>(rn_i32);
     }
 
     public long ReadInt64()
@@ -376,12 +374,12 @@ public sealed class RWStream : Stream, IStreamReader, IStreamWriter
 
     public float ReadSingle()
     {
-        return readNative<float>(rn_f1);
+        return readNative<float>(rn_f32);
     }
 
     public double ReadDouble()
     {
-        return readNative<double>(rn_f2);
+        return readNative<double>(rn_f64);
     }
 
     public System.Guid ReadGuid()
@@ -399,8 +397,7 @@ public sealed class RWStream : Stream, IStreamReader, IStreamWriter
 
     byte IStreamReader.ReadByte()
     {
-        var b = this.ReadByte();
-        return (byte)b;
+        return (byte)ReadByte();
     }
     
     #endregion

@@ -218,9 +218,7 @@ public static class ReflectionHelper
     {
         Assembly assembly = Assembly.GetAssembly(typeof(NDBObject));
         // Expects a full type name and returns null when nothing in the assembly matches.
-        Type type = assembly.GetType(p_type_name);
-
-        return type;
+        return assembly.GetType(p_type_name);
     }
 
     #region local types

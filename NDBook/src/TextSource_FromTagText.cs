@@ -97,13 +97,13 @@ class TextSource_FromTagText : ITextOptions, ITextSource
 
     }
 
-    char[] spaces = new char[] { '\n', '\r' };
+    char[] line_breaks = new char[] { '\n', '\r' };
     
     private bool ParseText(string p_text) 
     {
         int offset = 0;
         string line = string.Empty;
-        const string cer_tag = "%%text";
+        const string text_tag = "%%text";
 
         // A line that is exactly empty stops parsing, so text after a blank line with no line
         // break is lost; lines from NextLine keep their '\n', so an ordinary blank line is "\n"
@@ -118,14 +118,14 @@ class TextSource_FromTagText : ITextOptions, ITextSource
             }
 
             // Мы нашли маркер начало нового текста? 
-            if (line.Length > cer_tag.Length)
+            if (line.Length > text_tag.Length)
             {
                 // Only lines longer than the tag count, so a bare "%%text" with no options is
                 // treated as body text.
-                string marker = line.Substring( 0, cer_tag.Length );
+                string marker = line.Substring( 0, text_tag.Length );
 
                 // Да, нашли маркер.
-                if ( marker == cer_tag )
+                if ( marker == text_tag )
                 {
                     // Добавляем предыдущую строку в хранилище; text before the first header
                     // belongs to no text and is dropped.
@@ -133,7 +133,7 @@ class TextSource_FromTagText : ITextOptions, ITextSource
                     {
                         // Trailing line breaks are dropped from each stored text; Add throws if
                         // two texts share a name.
-                        m_current_line_value = m_current_line_value.TrimEnd(spaces);
+                        m_current_line_value = m_current_line_value.TrimEnd(line_breaks);
                         m_text.Add(m_current_line_name, m_current_line_value);
                     }
 
@@ -141,7 +141,7 @@ class TextSource_FromTagText : ITextOptions, ITextSource
                     m_current_line_value = string.Empty;
 
                     // Оставляем только параметры/опции для текущей строки
-                    string text_opt = line.Substring(cer_tag.Length, line.Length - cer_tag.Length).TrimEnd(spaces);
+                    string text_opt = line.Substring(text_tag.Length, line.Length - text_tag.Length).TrimEnd(line_breaks);
                     // Options are parsed before the entry is added, so m_current_line_name and
                     // m_current_options here belong to the new text; a text without name= is
                     // stored under an empty name.
