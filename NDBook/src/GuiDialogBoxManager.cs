@@ -48,13 +48,13 @@ public static class GuiDialogBoxManager
             float screenHeight = Screen.height;
 
             // Margin on each side: 80% width leaves 10% of the screen on the left and right.
-            float windowWidthHalf = screenWidth * (1 - windowWidthRelative) / 2;
-            float windowHeightHalf = screenHeight * (1 - windowHeightRelative) / 2;
+            float marginX = screenWidth * (1 - windowWidthRelative) / 2;
+            float marginY = screenHeight * (1 - windowHeightRelative) / 2;
 			// The bottom edge is fixed at 550 pixels regardless of screen height, so on short
 			// screens the window can be thin or inverted.
-			guiMan.SetWindowRect(windowId, new Rect { xMin = windowWidthHalf, 
-													  xMax = Screen.width - windowWidthHalf, 
-													  yMin = windowHeightHalf, 
+			guiMan.SetWindowRect(windowId, new Rect { xMin = marginX, 
+													  xMax = Screen.width - marginX, 
+													  yMin = marginY, 
 													  yMax = 550 } );
         }
 
@@ -84,11 +84,11 @@ public static class GuiDialogBoxManager
             const float buttonHeight = 30;
             const int additionalDrawingSpace = 40;
 
-            // The message fills the window except for the buttons, a 40 pixel margin, and 30 more
-            // when the extra drawing row is present.
+            // The message fills the window except for the buttons, a 40 pixel margin, and a button
+            // height more when the extra drawing row is present.
             var messageRect = new Rect(5, 20,
                 wndRect.width - 10,
-                wndRect.height - buttonHeight - (AdditionalDrawingHandler == null ? additionalDrawingSpace : additionalDrawingSpace + 30));
+                wndRect.height - buttonHeight - (AdditionalDrawingHandler == null ? additionalDrawingSpace : additionalDrawingSpace + buttonHeight));
 
             // Draw message background.
             GUI.Box(messageRect, string.Empty);

@@ -93,13 +93,13 @@ public static class GuiScaling
 				// This reduces to Screen.width, so Stretch always fills the whole display and
 				// distorts the aspect.
 				screenRect.xMax = Screen.height * baseWideToHeight * sizeCompression;
-				screenRect.yMax = (float)Screen.height;
+				screenRect.yMax = Screen.height;
 				break;
 
 			case GuiScaleMode.Crop:
 				screenRect.xMin = 0;
 				screenRect.yMin = 0;
-				screenRect.yMax = (float)Screen.height;
+				screenRect.yMax = Screen.height;
 				// Fits to height first; if that is too narrow, fits to width, so the rect covers
 				// the display and overflow is split evenly off both sides.
 				screenRect.xMax = screenRect.yMax * baseWideToHeight;
@@ -141,7 +141,7 @@ public static class GuiScaling
 				if (screenRect.yMax > Screen.height)
 				{
 					screenRect.yMin = 0;
-					screenRect.yMax = (float)Screen.height;
+					screenRect.yMax = Screen.height;
 					screenRect.xMax = screenRect.yMax * baseWideToHeight;
 					shift = (Screen.width - screenRect.xMax) / 2;
 					screenRect.xMin = shift;

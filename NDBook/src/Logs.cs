@@ -3,18 +3,15 @@ using UnityEngine;
 // класс для вывода логов
 public static class Logs {
 	public static void Log(string formatedText, params object[] parameters) {
-		var text = GetText(formatedText, parameters);
-		Debug.Log(text);
+		Debug.Log(GetText(formatedText, parameters));
 	}
 	
 	public static void LogW(string formatedText, params object[] parameters) {
-		var text = GetText(formatedText, parameters);
-		Debug.LogWarning(text);
+		Debug.LogWarning(GetText(formatedText, parameters));
 	}
 	
 	public static void LogE(string formatedText, params object[] parameters) {
-		var text = GetText(formatedText, parameters);
-		Debug.LogError(text);
+		Debug.LogError(GetText(formatedText, parameters));
 	}
 
 	/// <summary>

@@ -119,7 +119,7 @@ public static partial class BoundsEvaluator
     /// </summary>
     static Vector3[] GetBoxCorners(Vector3 p_min, Vector3 p_max)
     {
-        Vector3[] vertices = new Vector3[] {
+        return new Vector3[] {
             p_min,
             new Vector3(p_min.x, p_max.y, p_min.z),
             new Vector3(p_max.x, p_max.y, p_min.z),
@@ -130,8 +130,6 @@ public static partial class BoundsEvaluator
             new Vector3(p_max.x, p_min.y, p_max.z),
             new Vector3(p_min.x, p_min.y, p_max.z),
         };
-
-        return vertices;
     }
 
     public static void GetBoundsScreenRect(Camera p_camera, IEnumerable<GameObject> objects, float border, out Vector2 minPos, out Vector2 maxPos)

@@ -81,8 +81,8 @@ public class MeshRoller : TouchObject
             cylX = touchXY.x;
             // Pushes the cylinder ahead of the finger toward the nearer screen edge. With width
             // 1000 and cylX 200: 200 - 400 * 300 / 1000 = 80.
-            float xx = cylX - cylR*4 * (Screen.width / 2 - cylX) / Screen.width ;
-            deformation(xx , cylR);
+            float rollX = cylX - cylR*4 * (Screen.width / 2 - cylX) / Screen.width ;
+            deformation(rollX , cylR);
         }
     }
     private void remapUV(Rect uv)
@@ -97,10 +97,10 @@ public class MeshRoller : TouchObject
 
         
         //変換率を計算
-        float v = 1.0f / (float)texSize.x;
+        float v = 1.0f / texSize.x;
         // Scale factors from vertex units to texels and from texels to 0..1; a zero-sized mesh or
         // texture gives infinities here.
-        float h = 1.0f / (float)texSize.y;
+        float h = 1.0f / texSize.y;
         float u = uv.width / baseMesh.width;
         float w = uv.height / baseMesh.height;
         //配列作成
@@ -254,17 +254,17 @@ public class MeshRoller : TouchObject
                 if (oP.x > cX + Mathf.PI * cR)
                 {
                     // Arc length past the half turn, laid back toward the left.
-                    float ang = oP.x - cX - Mathf.PI * cR;
-                    pos.x = cX - ang;
+                    float arc = oP.x - cX - Mathf.PI * cR;
+                    pos.x = cX - arc;
                     pos.z = oP.z - cR * 2;
                 }
                 else
                 {
-                    float ang = oP.x - cX;
+                    float arc = oP.x - cX;
                     // Arc length over radius gives the angle in radians around the cylinder.
-                    float tmpx = ang / cR;
-                    float sin = cR * Mathf.Sin(tmpx);
-                    float cos = cR * (1 - Mathf.Cos(tmpx));
+                    float angle = arc / cR;
+                    float sin = cR * Mathf.Sin(angle);
+                    float cos = cR * (1 - Mathf.Cos(angle));
                     pos.x = cX + sin;
                     pos.z -= cos;
                 }

@@ -106,16 +106,16 @@ public class NDBInstanceId {
 
     public string GetEncodededPath() {
         // Path id in prototype of format "8:1A2BD123-12AB-0000-0000-ABCDEF000123;1A2BD123-12AB-0000-0000-123456000ABC"
-        var encodedPath = new StringBuilder(string.Format("{0}:", m_up_levels));
+        var builder = new StringBuilder(string.Format("{0}:", m_up_levels));
         for (int i = 0; i < m_ids.Length; ++i) {
             if (i != m_ids.Length - 1) {
-                encodedPath.AppendFormat("{0};", m_ids[i]);
+                builder.AppendFormat("{0};", m_ids[i]);
             }
             else {
-                encodedPath.Append(m_ids[i].ToString());
+                builder.Append(m_ids[i].ToString());
             }
         }
-        return encodedPath.ToString();
+        return builder.ToString();
     }
 
     // Restores a path from encoded path string

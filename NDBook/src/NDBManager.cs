@@ -98,9 +98,9 @@ public class NDBManager : MonoBehaviour
                     continue;
             }
 
-            IComponentInitializer result = Activator.CreateInstance(intializer_type) as IComponentInitializer;
-            result.Prepare(component);
-            p_initializers_list.Add(result);
+            IComponentInitializer initializer = Activator.CreateInstance(intializer_type) as IComponentInitializer;
+            initializer.Prepare(component);
+            p_initializers_list.Add(initializer);
         }
 
         for (int ch = 0; ch < p_game_object.transform.GetChildCount(); ch++)
@@ -177,7 +177,7 @@ public class NDBManager : MonoBehaviour
         where T : Component
     {
         if (p_game_object == null)
-            return (T)null;
+            return null;
 
         T self = p_game_object.GetComponent<T>();
         

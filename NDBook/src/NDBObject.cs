@@ -65,8 +65,8 @@ public class NDBObject : NDBObjectBase, IGraphObject, INDBEventsProvider
         {
             List<INDBEventDesc> eventsList = new List<INDBEventDesc>();
 
-            var events_from_ngobject_scripts = ReflectionHelper.GetEventsExposedGameObject(gameObject);
-            foreach (ReflectionHelper.ObjectEventDesc event_desc in events_from_ngobject_scripts)
+            var events_from_gameobject_scripts = ReflectionHelper.GetEventsExposedGameObject(gameObject);
+            foreach (ReflectionHelper.ObjectEventDesc event_desc in events_from_gameobject_scripts)
                 eventsList.Add(new EventDesc(event_desc));
 
             List<INDBEventsProvider> proivders = GetAttachedProviders();
@@ -377,9 +377,7 @@ public class NDBObject : NDBObjectBase, IGraphObject, INDBEventsProvider
 
     public static GameObject ActivatePrefab(GameObject p_prefab, Func<GameObject, GameObject> p_instantiate_func)
     {
-        GameObject instance = p_instantiate_func(p_prefab);
-
-        return instance;
+        return p_instantiate_func(p_prefab);
     }
 
     private void InitializeRuntime()
@@ -408,7 +406,7 @@ public class NDBObject : NDBObjectBase, IGraphObject, INDBEventsProvider
 
     public NDBObjectInstanceDesc AddChildObject(GameObject p_prefab, GameObject p_instance, bool p_as_state)
     {
-        NDBObject p_instance_obj = p_instance.GetComponent<NDBObject>();
+        NDBObject instance_obj = p_instance.GetComponent<NDBObject>();
 
         NDBObjectInstanceDesc instance_desc = new NDBObjectInstanceDesc 
         { 
@@ -427,8 +425,8 @@ public class NDBObject : NDBObjectBase, IGraphObject, INDBEventsProvider
         ChildrenInstances.Add(p_instance);
         Children.Add(instance_desc);
 
-        p_instance_obj.RuntimeId = runtime_guid;
-        p_instance_obj.ParentInstance = gameObject;
+        instance_obj.RuntimeId = runtime_guid;
+        instance_obj.ParentInstance = gameObject;
 
         return instance_desc;
     }

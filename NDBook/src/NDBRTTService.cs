@@ -17,9 +17,9 @@ public class NDBRTTService : MonoBehaviourSingleton<NDBRTTService>
 
     public static void SetLayer(GameObject p_object, int p_layer)
     {
-        Utils.ProcessTransformHierarchy(p_object.transform, gameObject =>
+        Utils.ProcessTransformHierarchy(p_object.transform, o =>
         {
-            gameObject.layer = p_layer;
+            o.layer = p_layer;
         });
     }
 
@@ -58,7 +58,7 @@ public class NDBRTTService : MonoBehaviourSingleton<NDBRTTService>
         // Each object's own layer is recorded, so children on other layers than the root get
         // theirs back.
         var old_layers = new Dictionary<GameObject, int>();
-        Utils.ProcessTransformHierarchy(p_go.transform, gameObject => old_layers[gameObject] = gameObject.layer);
+        Utils.ProcessTransformHierarchy(p_go.transform, o => old_layers[o] = o.layer);
         SetLayer(p_go, Layer_OffscreenRender);
 
         Camera offscreen_cam = GetOffscreenRenderCamera();

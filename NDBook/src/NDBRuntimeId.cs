@@ -13,8 +13,7 @@ public class NDBRuntimeId
     /// </summary>
     public NDBRuntimeId()
     {
-        Guid guid = Guid.Empty;
-        strId = guid.ToString();
+        strId = Guid.Empty.ToString();
     }
 
     public Guid Id

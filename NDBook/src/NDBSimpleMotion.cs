@@ -80,14 +80,14 @@ public class NDBSimpleMotion : MonoBehaviour, IBasicMotion
 
         if (RandomStartPosition)
         {
-            float deltaTime = lastKey.time - firstKey.time;
+            float curveDuration = lastKey.time - firstKey.time;
             float rangeMin = RandomRange.x;
             float rangeMax = RandomRange.y;
             
             float randomVal = UnityEngine.Random.Range(rangeMin, rangeMax);
             
             // Example: keys at 0 and 2 with a random value of 0.5 give a start time of 1.
-            m_current_time = firstKey.time + randomVal * deltaTime;
+            m_current_time = firstKey.time + randomVal * curveDuration;
         }
         
         // -1 marks an endless motion; otherwise this is the remaining duration.

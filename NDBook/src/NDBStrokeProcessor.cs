@@ -60,14 +60,14 @@ public class NDBStrokeProcessor : MonoBehaviour
         Vector2 end = p_touches[p_touches.Count - 1].Touch.Position;
 
         // Ohh.... Do you length enough ? if not pass...
-        bool try_Recogn = SlideThreshold <= (end - start).magnitude;
-        if (try_Recogn)
+        bool long_enough = SlideThreshold <= (end - start).magnitude;
+        if (long_enough)
         {
             p_start = start;
             p_end = end;
         }
 
-        return try_Recogn;
+        return long_enough;
     }
 
     public IEnumerable<TouchEntry> TouchEntries

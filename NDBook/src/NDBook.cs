@@ -351,12 +351,12 @@ public class NDBook : MonoBehaviour
         {
             yield return null;
 
-            Vector3 ip = BookIndex.transform.position;
+            Vector3 indexPos = BookIndex.transform.position;
 
             // Moves at 800 units per second until LinearStep reports that the target is reached.
-            done = MotionHelper.LinearStep(ref ip, targetPosition, 800.0f * Time.deltaTime);
+            done = MotionHelper.LinearStep(ref indexPos, targetPosition, 800.0f * Time.deltaTime);
 
-            BookIndex.transform.position = ip;
+            BookIndex.transform.position = indexPos;
         }
         while (!done);
 
@@ -386,11 +386,11 @@ public class NDBook : MonoBehaviour
         {
             yield return null;
 
-            Vector3 ip = BookIndex.transform.position;
+            Vector3 indexPos = BookIndex.transform.position;
 
-            done = MotionHelper.LinearStep(ref ip, targetPosition, 800.0f * Time.deltaTime);
+            done = MotionHelper.LinearStep(ref indexPos, targetPosition, 800.0f * Time.deltaTime);
 
-            BookIndex.transform.position = ip;
+            BookIndex.transform.position = indexPos;
         }
         while (!done);
         
@@ -553,12 +553,12 @@ public class NDBook : MonoBehaviour
 
         Vector2 delta = p_sliding.End - p_sliding.Start;
 
-        Vector2 ldir = delta.x > 0 ? new Vector2(1, 0) : new Vector2(-1, 0);
+        Vector2 horizontalDir = delta.x > 0 ? new Vector2(1, 0) : new Vector2(-1, 0);
         // The cosine against the horizontal axis; 0.7 accepts swipes within about 45° of
         // horizontal.
-        float angle = Vector2.Dot(ldir, delta.normalized);
+        float cosAngle = Vector2.Dot(horizontalDir, delta.normalized);
 
-        if (angle > 0.7f)
+        if (cosAngle > 0.7f)
         {
             // A leftward swipe goes to the next page.
             bool next = delta.x < 0;

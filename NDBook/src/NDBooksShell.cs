@@ -84,12 +84,12 @@ public class NDBooksShell : MonoBehaviour
     void PreloadBooks()
     {
         // RootBundlesPath may be a file URL; DirectoryInfo needs a plain path.
-        String BUNDLE_ROOT = "file://";
+        String FILE_URL_PREFIX = "file://";
 
         String bundlesPath = AssetBundleManager.Instance.RootBundlesPath;
-        if (bundlesPath.StartsWith(BUNDLE_ROOT))
+        if (bundlesPath.StartsWith(FILE_URL_PREFIX))
         {
-            bundlesPath = bundlesPath.Substring(BUNDLE_ROOT.Length);
+            bundlesPath = bundlesPath.Substring(FILE_URL_PREFIX.Length);
         }
 
         // We need it because Android API does not create this folder if missing.

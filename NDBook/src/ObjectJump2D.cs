@@ -6,7 +6,7 @@ using UnityEngine;
 /// scaleTo and back.
 /// </summary>
 public class ObjectJump2D : TouchObject {
-		public Vector3 jumpVector=(Vector3)(Vector2.one*100);
+		public Vector3 jumpVector=Vector2.one*100;
 		public string messageToStart;
 		public float scaleTo=1;
 	public float jumpTime=1f;

@@ -15,9 +15,9 @@ public class ObjectOscillatorGroup : TouchObject {
 		
 		void Awake(){
 				for(int i=0; i<transform.GetChildCount(); i++){
-						GameObject obj=transform.GetChild(i).gameObject;
-						obj.AddComponent<ObjectOscillator>();
-						ObjectOscillator oscill=obj.GetComponent<ObjectOscillator>();
+						GameObject child=transform.GetChild(i).gameObject;
+						child.AddComponent<ObjectOscillator>();
+						ObjectOscillator oscill=child.GetComponent<ObjectOscillator>();
 						if(messageToStart!=null && messageToStart.Length>0) {
 								oscill.messageToStart=messageToStart;
 						}

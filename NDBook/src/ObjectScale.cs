@@ -27,8 +27,8 @@ public class ObjectScale : TouchObject {
 						if(dTime<scaleTime) {
 								// The factor is 1 at the start and end of each pulse and scaleTo
 								// at its middle: with scaleTo 1.5 and number 1, halfway is 1.5x.
-								float cposion=Mathf.Cos (dTime*2*Mathf.PI*number/scaleTime);
-								transform.localScale=startScale*(1+0.5f*(1-cposion)*(scaleTo-1));
+								float cosPhase=Mathf.Cos (dTime*2*Mathf.PI*number/scaleTime);
+								transform.localScale=startScale*(1+0.5f*(1-cosPhase)*(scaleTo-1));
 						}
 						else {
 								if(!loop){

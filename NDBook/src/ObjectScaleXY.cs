@@ -26,11 +26,11 @@ public class ObjectScaleXY : TouchObject {
 						onTapMessageOn=false;
 						float dTime=Time.time-startTime;
 						if(dTime<scaleTime) {
-								float cposion=Mathf.Cos (dTime*2*Mathf.PI*number/scaleTime);
+								float cosPhase=Mathf.Cos (dTime*2*Mathf.PI*number/scaleTime);
 								// Starts from the start scale, so Z keeps its value.
 								Vector3 tScale=startScale;
-								tScale.x=startScale.x*(1+0.5f*(1-cposion)*(scaleX-1));
-								tScale.y=startScale.y*(1+0.5f*(1-cposion)*(scaleY-1));
+								tScale.x=startScale.x*(1+0.5f*(1-cosPhase)*(scaleX-1));
+								tScale.y=startScale.y*(1+0.5f*(1-cosPhase)*(scaleY-1));
 								transform.localScale=tScale;
 						}
 						else {

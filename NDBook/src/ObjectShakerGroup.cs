@@ -15,9 +15,9 @@ public class ObjectShakerGroup : TouchObject {
 		void Awake(){
 				for(int i=0; i<transform.GetChildCount(); i++){
 							
-						GameObject obj=transform.GetChild(i).gameObject;
-						obj.AddComponent<ObjectShaker>();
-						ObjectShaker shaker=obj.GetComponent<ObjectShaker>();
+						GameObject child=transform.GetChild(i).gameObject;
+						child.AddComponent<ObjectShaker>();
+						ObjectShaker shaker=child.GetComponent<ObjectShaker>();
 						
 						if(messageToStart!=null && messageToStart.Length>0) {
 								shaker.messageToStart=messageToStart;

@@ -75,16 +75,16 @@ public class ObjectSmokeSample : ObjBase {
 	private void move(){
 				if(!frozen){
 						float dTime=Time.time-startTime;
-						float realMass=(mass)*9.8f;
-						if(!useGravitation) realMass=0; 
+						float weight=(mass)*9.8f;
+						if(!useGravitation) weight=0; 
 						float curAngle=(1+dA)*windDirection*(Mathf.PI)/180;
 						// Constant acceleration, so the offset grows with the square of age.
 						float shiftX=windForce*Mathf.Cos(curAngle)*dTime*dTime/2;
-						float shiftY=(windForce*Mathf.Sin(curAngle)-realMass)*dTime*dTime/2;
+						float shiftY=(windForce*Mathf.Sin(curAngle)-weight)*dTime*dTime/2;
 						transform.localPosition=new Vector3(startPos.x+shiftX, startPos.y+shiftY, startPos.z);
 						
 						transform.localScale=getScale(dTime);
-						transform.RotateAround(new Vector3(0, 0, 1), Time.deltaTime/3);
+						transform.RotateAround(Vector3.forward, Time.deltaTime/3);
 				}
 	}
 	

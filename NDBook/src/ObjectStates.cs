@@ -35,16 +35,16 @@ public class ObjectStates : ObjBase {
 		}
 
 		override protected void CatchMessage(string message){
-				string text=null;
+				string stateName=null;
 			for(int i=0; i<stateSwitchMessages.Length; i++){
 					// With repeated messages the last match wins; stateNames must be at least as
 					// long as stateSwitchMessages.
 					if(stateSwitchMessages[i]==message) {
-						text=stateNames[i];
+						stateName=stateNames[i];
 					}
 			}
-			if(text!=null){
-					updateState (text);
+			if(stateName!=null){
+					updateState (stateName);
 			}
 	}
 
