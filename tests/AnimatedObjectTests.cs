@@ -1,4 +1,4 @@
-// Job 12: the page's animated objects (ObjBase, TouchObject and the scripts built on them) in a
+// The page's animated objects (ObjBase, TouchObject and the scripts built on them) in a
 // running page: the player scene with its camera, TouchDevice, NDBManager and an instantiated page
 // prefab whose objects carry the scripts (one world unit is one screen pixel), and the sample book.
 using System;

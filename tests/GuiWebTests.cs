@@ -1,4 +1,4 @@
-// Jobs 17 (GUI) and 18 (web): dialogs, windows, items boxes, screen scaling and drawing as scripts call
+// The GUI and the web: dialogs, windows, items boxes, screen scaling and drawing as scripts call
 // them from OnGUI; WWWManager against a small HTTP server on 127.0.0.1 that the test starts.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Jobs 15 and 16: the authoring side (events providers, reflection lists, the visual editor helper)
+// The authoring side (events providers, reflection lists, the visual editor helper)
 // and the index resources generator.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Jobs 13 and 14: the event hub and the parameters storage with its encoders.
+// The event hub and the parameters storage with its encoders.
 using System;
 using System.Collections;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Page content (jobs 6, 7, 8, 10 and 11) inside a page that the player's scene has loaded and
+// Page content inside a page that the player's scene has loaded and
 // started: NDBObject graphs, actions, touch, page text and component initializers.
 using System;
 using System.Collections;
@@ -78,7 +78,7 @@ namespace NDBook.Tests
             Program.Tap(p.x, p.y);
         }
 
-        // ------------------------------------------------------------------ job 6: page objects
+        // ------------------------------------------------------------------ page objects
 
         [Fact]
         public void PageBuildsLaysOutAndStartsItsObjects()
@@ -151,7 +151,7 @@ namespace NDBook.Tests
             Assert.ThrowsAny<Exception>(() => new NDBInstanceId(stranger, G));
         }
 
-        // ------------------------------------------------------------------ job 7: actions
+        // ------------------------------------------------------------------ actions
 
         [Fact]
         public void ActionsMadeFromDescriptionsActOnPageStart()
@@ -230,7 +230,7 @@ namespace NDBook.Tests
             Assert.True(plain.audio.isPlaying && plain.audio.time > 0.1f);
         }
 
-        // ------------------------------------------------------------------ job 8: touch
+        // ------------------------------------------------------------------ touch
 
         [Fact]
         public void TapsPickTouchablesOrTouchTheScreen()
@@ -273,7 +273,7 @@ namespace NDBook.Tests
             Assert.Equal(1, strokes);
         }
 
-        // ------------------------------------------------------------------ job 10: page text
+        // ------------------------------------------------------------------ page text
 
         [Fact]
         public void NarrationHighlightsTheTimedPassagesOfThePageText()
@@ -368,7 +368,7 @@ namespace NDBook.Tests
             Assert.Equal("<0>a", page_text.GetComponent<SpriteText>().Text);
         }
 
-        // ------------------------------------------------------------------ job 11: initializers
+        // ------------------------------------------------------------------ initializers
 
         [Fact]
         public void InitializersStartComponentsOnPageStartAndResetThemOnStop()

@@ -1,4 +1,4 @@
-// The player's jobs run from its start as the example joins it: the sample book, the start scene,
+// The player runs from its start as the example joins it: the sample book, the start scene,
 // the player scene and the shell, driven by frames and the user's input.
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,4 @@
-// Jobs 20 (camera sizing), 21 (plane elements) and 22 (the rest), each run in a scene or by its caller.
+// Camera sizing, plane elements and the rest, each run in a scene or by its caller.
 using System;
 using System.IO;
 using System.Linq;
