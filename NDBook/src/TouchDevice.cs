@@ -157,9 +157,8 @@ public class TouchDeviceDebugDrawer : MonoBehaviour
                 if( ttentry != null )
                 {
                     var vt = ttentry.Time / TouchVisTime;
-                    var g = vt * 40;
                     clr.g = vt;
-                    size += g;
+                    size += vt * 40;
                 }
 
                 DrawMarker( clr, touch.Position, size, size );

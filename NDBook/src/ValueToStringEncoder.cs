@@ -145,18 +145,18 @@ public static class ValueToStringEncoder
         // Splits at the first ':' because the type name holds no colon, while the value text, such
         // as a time, may.
         int sep_pos = p_value.IndexOf(':');
-        string value_type = p_value.Substring(0, sep_pos);
+        string type_name = p_value.Substring(0, sep_pos);
         string value_str = p_value.Substring(sep_pos + 1, p_value.Length - sep_pos - 1);
 
         object val = null;
         // Unity types are not found by their bare full name, so the registered encoders are
         // searched by FullName instead.
-        Type curr_type = Type.GetType(value_type);
+        Type curr_type = Type.GetType(type_name);
         if (curr_type == null)
         {
             foreach (Type registered_type in m_encoders.Keys)
             {
-                if (registered_type.FullName == value_type)
+                if (registered_type.FullName == type_name)
                 {
                     curr_type = registered_type;
                     break;

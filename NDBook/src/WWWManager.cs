@@ -42,14 +42,14 @@ sealed class WWWManager : MonoBehaviour
         {
             if (instance == null)
             {
-                UnityEngine.Object objOfTypeType = UnityEngine.Object.FindObjectOfType(typeof(WWWManager));
-                if (objOfTypeType == null)
+                UnityEngine.Object foundObject = UnityEngine.Object.FindObjectOfType(typeof(WWWManager));
+                if (foundObject == null)
                 {
                     Logs.LogW("There is no GameObject with WWWManager component in scene");
                 }
                 else
                 {
-                    instance = objOfTypeType as WWWManager;
+                    instance = foundObject as WWWManager;
                 }
             }
             return instance;
@@ -187,10 +187,9 @@ sealed class WWWManager : MonoBehaviour
         return entry;
     }
 
-    private static string EncodeURL(string path)
+    private static string EncodeURL(string text)
     {
-        var safe = Uri.EscapeDataString(path);
-        return safe;
+        return Uri.EscapeDataString(text);
     }
 
     bool ProcessSingleRequest(WWWEntry entry)

@@ -41,10 +41,10 @@ public class WWWManagerGui : MonoBehaviour
 			else
 			// Extended draw.
 			{
-				Vector2 v2 = Input.mousePosition;
+				Vector2 mousePos = Input.mousePosition;
 				// Input.mousePosition has its origin at the bottom-left, GUI rects at the
 				// top-left, so y is flipped before hit-testing the icons.
-				v2.y = Screen.height - v2.y;
+				mousePos.y = Screen.height - mousePos.y;
 				// Draw icons to show current requests.
 				for (int i = 0; i < allWWW.Length; i++)
 				{
@@ -52,7 +52,7 @@ public class WWWManagerGui : MonoBehaviour
 					GUI.DrawTexture(rct, this.LoadImage);
 					// Get icon rect.
 					Rect icon = GetImageRect(i, rct);
-					if (icon.Contains(v2))
+					if (icon.Contains(mousePos))
 					{
 						// Resets the matrix left by the icon loop so the highlight box and info
 						// window are not rotated.

@@ -66,8 +66,7 @@ public static class WWWResult
 		{
 			throw new WWWContentError();
 		}
-		String txt = StringFromBytes(www.bytes, encoding);
-		return txt;
+		return StringFromBytes(www.bytes, encoding);
 	}
 
 	/// <summary>
@@ -95,8 +94,7 @@ public static class WWWResult
 		{
 			throw new WWWContentError();
 		}
-		AudioClip clip = www.audioClip;		
-		return clip;
+		return www.audioClip;
 	}
 
 	/// <summary>

@@ -58,10 +58,10 @@ namespace SimpleArch
                     formatter.Serialize(ds, main_header);
                     foreach (var fi in fileInfos)
                     {
-                        using (FileStream ms = new FileStream(fi.FullName, FileMode.Open, FileAccess.Read))
+                        using (FileStream input = new FileStream(fi.FullName, FileMode.Open, FileAccess.Read))
                         {
-                            var bytes = new byte[ms.Length];
-                            ms.Read(bytes, 0, bytes.Length);
+                            var bytes = new byte[input.Length];
+                            input.Read(bytes, 0, bytes.Length);
                             ds.Write(bytes, 0, bytes.Length);
                         }
                     }
@@ -101,22 +101,22 @@ namespace SimpleArch
                 using (DeflateStream ds = new DeflateStream(fs, CompressionMode.Decompress))
                 {
                     header = (PackHeader)formatter.Deserialize(ds);
-                    foreach (var fileInf in header.Files)
+                    foreach (var entry in header.Files)
                     {
                         var content = new MemoryStream();
-                        var ar = new byte[81920];
-                        long left = fileInf.ContentSize;
+                        var buffer = new byte[81920];
+                        long left = entry.ContentSize;
                         while (left > 0)
                         {
-                            int read = ds.Read(ar, 0, (int)Math.Min(ar.Length, left));
+                            int read = ds.Read(buffer, 0, (int)Math.Min(buffer.Length, left));
                             if (read <= 0)
                             {
-                                throw new EndOfStreamException("Can't unpack '" + fileInf.LocalName + "', because the pack ends before its content");
+                                throw new EndOfStreamException("Can't unpack '" + entry.LocalName + "', because the pack ends before its content");
                             }
-                            content.Write(ar, 0, read);
+                            content.Write(buffer, 0, read);
                             left -= read;
                         }
-                        writeFile(new KeyValuePair<string, byte[]>(fileInf.LocalName, content.ToArray()));
+                        writeFile(new KeyValuePair<string, byte[]>(entry.LocalName, content.ToArray()));
                     }
                 }
             }
